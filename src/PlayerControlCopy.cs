@@ -99,7 +99,7 @@ public class PlayerControlCopy : NetworkBehaviour
             if (hit.collider.GetComponentInParent<IHoldable>() != null || hit.collider.GetComponentInParent<Workstation>() != null)
             {
 
-                GameObject obj = hit.collider.GetComponentInParent<IInteractable>().Interact(this.gameObject, HoldObject);
+                GameObject obj = hit.collider.GetComponentInParent<IInteractable>().Interact(this.gameObject, new GameObject[] { HoldObject });
                 if (obj != null)
                 {
                     NetworkCommands.instance.GainAuthorityForLocalPlayer(obj.GetComponent<NetworkIdentity>());

@@ -36,7 +36,7 @@ public class ResourceBox : Workstation
         Material = oreResource? (RawMaterialType)Enum.Parse(
             typeof(RawMaterialType), oreType.ToString()) : (RawMaterialType)Enum.Parse(typeof(RawMaterialType), hideType.ToString());
         
-        canvasTransform.GetComponentInChildren<TextMeshProUGUI>().text = Material.ToString();
+        canvasTransform.GetComponentInChildren<TextMeshProUGUI>(true).text = Material.ToString();
         
         // Only the server can grant authority; the first room player becomes owner so this box can
         // send commands.

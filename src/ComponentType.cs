@@ -1,0 +1,11 @@
+public enum ComponentType
+{
+    Hammer,
+    MaceHead,
+    HandGuard,
+    Sword,
+    Dagger,
+    Axe,
+    Handle,
+    Extension
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Names must also exist in RawMaterialType; ResourceBox parses them into it.
+/// </summary>
+public enum HideType
+{
+    RawDeerLeather
+}

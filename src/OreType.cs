@@ -1,0 +1,8 @@
+/// <summary>
+/// Names must also exist in RawMaterialType; ResourceBox parses them into it.
+/// </summary>
+public enum OreType
+{
+    IronOre,
+    CopperOre
+}

@@ -1,0 +1,7 @@
+public enum RefinedMaterialType
+{
+    None,
+    Scrap,
+    Iron,
+    DeerLeather
+}

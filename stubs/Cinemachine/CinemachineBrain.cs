@@ -1,0 +1,50 @@
+// Stands in for Cinemachine (brain): on the main camera, each LateUpdate it aims the live
+// virtual camera at its LookAt target and copies that camera's pose and field of view.
+using UnityEngine;
+
+namespace Cinemachine
+{
+    public class CinemachineBrain : MonoBehaviour
+    {
+        /// <summary>Active and enabled, highest Priority, the most recently enabled on ties.</summary>
+        public CinemachineVirtualCamera ActiveVirtualCamera
+        {
+            get
+            {
+                CinemachineVirtualCamera live = null;
+                foreach (CinemachineVirtualCamera vcam in FindObjectsOfType<CinemachineVirtualCamera>())
+                {
+                    if (!vcam.isActiveAndEnabled)
+                        continue;
+                    if (live == null || vcam.Priority > live.Priority
+                        || (vcam.Priority == live.Priority && vcam.enableOrder > live.enableOrder))
+                        live = vcam;
+                }
+                return live;
+            }
+        }
+
+        void LateUpdate()
+        {
+            CinemachineVirtualCamera live = ActiveVirtualCamera;
+            if (live == null)
+                return;
+
+            Transform vcamTransform = live.transform;
+            if (live.LookAt != null)
+            {
+                CinemachineComposer composer = live.GetCinemachineComponent<CinemachineComposer>();
+                Vector3 offset = composer != null ? composer.m_TrackedObjectOffset : Vector3.zero;
+                Vector3 target = live.LookAt.position + live.LookAt.rotation * offset;
+                if ((target - vcamTransform.position).sqrMagnitude > 0.000001f)
+                    vcamTransform.LookAt(target);
+            }
+
+            transform.position = vcamTransform.position;
+            transform.rotation = vcamTransform.rotation;
+            Camera camera = GetComponent<Camera>();
+            if (camera != null)
+                camera.fieldOfView = live.m_Lens.FieldOfView;
+        }
+    }
+}

@@ -1,0 +1,86 @@
+// Stands in for Mirror networking (NetworkManager), host mode: StartHost makes the local
+// connection and its player; AddRemoteClient adds a connection standing for a remote player.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Mirror
+{
+    public class NetworkManager : MonoBehaviour
+    {
+        public static NetworkManager singleton { get; internal set; }
+
+        public bool dontDestroyOnLoad = true;
+        public bool autoCreatePlayer = true;
+        public GameObject playerPrefab;
+        public List<GameObject> spawnPrefabs = new List<GameObject>();
+
+        /// <summary>With dontDestroyOnLoad a second manager destroys itself, as in Mirror.</summary>
+        public virtual void Awake()
+        {
+            if (dontDestroyOnLoad)
+            {
+                if (singleton != null && singleton != this)
+                {
+                    Destroy(gameObject);
+                    return;
+                }
+                DontDestroyOnLoad(gameObject);
+            }
+            singleton = this;
+        }
+
+        public virtual void Start() { }
+
+        public virtual void OnDestroy()
+        {
+            if (ReferenceEquals(singleton, this))
+                NetworkServer.Shutdown();
+        }
+
+        public void StartHost()
+        {
+            NetworkServer.StartHost();
+            OnStartServer();
+            NetworkServer.SpawnObjects();
+            AddPlayer(NetworkServer.localConnection);
+        }
+
+        /// <summary>Host hook: a further, non-local connection with its own player.</summary>
+        public NetworkConnectionToClient AddRemoteClient()
+        {
+            NetworkConnectionToClient conn = NetworkServer.AddConnection();
+            AddPlayer(conn);
+            return conn;
+        }
+
+        void AddPlayer(NetworkConnectionToClient conn)
+        {
+            OnServerConnect(conn);
+            if (autoCreatePlayer)
+                OnServerAddPlayer(conn);
+        }
+
+        /// <summary>Loads the scene (its scene objects spawn), then re-adds players lost with the old scene.</summary>
+        public void ServerChangeScene(string newSceneName)
+        {
+            SceneManager.LoadScene(newSceneName);
+            OnServerSceneChanged(newSceneName);
+            foreach (NetworkConnectionToClient conn in new List<NetworkConnectionToClient>(NetworkServer.connections.Values))
+                if (autoCreatePlayer && conn.identity == null)
+                    OnServerAddPlayer(conn);
+        }
+
+        public virtual void OnServerAddPlayer(NetworkConnectionToClient conn)
+        {
+            if (playerPrefab == null)
+                Debug.LogError("The PlayerPrefab is empty on the NetworkManager");
+            else
+                NetworkServer.AddPlayerForConnection(conn, Instantiate(playerPrefab));
+        }
+
+        public virtual void OnStartServer() { }
+        public virtual void OnServerConnect(NetworkConnectionToClient conn) { }
+        public virtual void OnServerSceneChanged(string sceneName) { }
+    }
+}

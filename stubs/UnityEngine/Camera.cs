@@ -1,0 +1,95 @@
+// Stand-in for the Unity engine (which can't be had here): camera, screen, cursor, application, time and debug output.
+using System;
+using System.IO;
+
+namespace UnityEngine;
+
+public class Camera : Behaviour
+{
+    public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f;
+
+    public static Camera main
+    {
+        get
+        {
+            foreach (Component c in Engine.components)
+                if (c is Camera cam && !cam.destroyed && cam.isActiveAndEnabled && cam.gameObject.tag == "MainCamera") return cam;
+            return null;
+        }
+    }
+
+    float TanHalf => MathF.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
+    static float Aspect => (float)Screen.width / Screen.height;
+
+    public Vector3 WorldToScreenPoint(Vector3 p)
+    {
+        Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
+        float th = TanHalf;
+        return new Vector3(Screen.width * 0.5f * (1 + l.x / (l.z * th * Aspect)), Screen.height * 0.5f * (1 + l.y / (l.z * th)), l.z);
+    }
+
+    public Ray ScreenPointToRay(Vector3 p)
+    {
+        float th = TanHalf;
+        Vector3 d = new Vector3((p.x / Screen.width * 2 - 1) * th * Aspect, (p.y / Screen.height * 2 - 1) * th, 1);
+        Vector3 wd = transform.rotation * d;
+        return new Ray(transform.position + wd * nearClipPlane, wd);
+    }
+
+    public Vector3 ViewportToWorldPoint(Vector3 v)
+    {
+        float th = TanHalf;
+        Vector3 l = new Vector3((v.x * 2 - 1) * th * Aspect * v.z, (v.y * 2 - 1) * th * v.z, v.z);
+        return transform.position + transform.rotation * l;
+    }
+}
+
+public struct Resolution
+{
+    public int width, height, refreshRate;
+    public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
+}
+
+public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+
+public static class Screen
+{
+    public static int width { get; set; } = 1920;
+    public static int height { get; set; } = 1080;
+    public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+    public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+    public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+}
+
+public enum CursorLockMode { None, Locked, Confined }
+
+public static class Cursor
+{
+    public static CursorLockMode lockState { get; set; }
+    public static bool visible { get; set; } = true;
+}
+
+public static class Application
+{
+    public static int targetFrameRate { get; set; } = -1;
+    public static bool isFocused { get; internal set; } = true;
+    public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "UnityStandIn");
+}
+
+public static class Time
+{
+    public static float time { get; internal set; }
+    public static float deltaTime { get; internal set; }
+    public static float fixedDeltaTime { get; set; } = 0.02f;
+    public static float timeScale { get; set; } = 1f;
+    public static int frameCount { get; internal set; }
+}
+
+public static class Debug
+{
+    static string Text(object m) => m == null ? "Null" : m.ToString();
+    public static void Log(object message) => Console.Out.WriteLine(Text(message));
+    public static void LogWarning(object message) => Console.Out.WriteLine(Text(message));
+    public static void LogError(object message) => Console.Out.WriteLine("ERROR: " + Text(message));
+    public static void LogException(Exception exception) => LogError(exception.GetType().Name + ": " + exception.Message);
+}

@@ -1,0 +1,77 @@
+// Stand-in for the Unity engine (which can't be had here): legacy input set by the host, and the InputSystem's PlayerInput.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
+        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
+    }
+
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static Vector3? mouse;
+
+        public static void SetKey(KeyCode key, bool isHeld)
+        {
+            if (isHeld == held.Contains(key)) return;
+            if (isHeld) { held.Add(key); down.Add(key); } else { held.Remove(key); up.Add(key); }
+        }
+        public static void SetMouseButton(int button, bool isHeld) => SetKey(KeyCode.Mouse0 + button, isHeld);
+        public static void SetMousePosition(Vector3 position) { mouse = position; }
+
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
+        public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
+        public static Vector3 mousePosition =>
+            Cursor.lockState == CursorLockMode.Locked || mouse == null ? new Vector3(Screen.width / 2f, Screen.height / 2f, 0) : mouse.Value;
+
+        internal static void EndFrame() { down.Clear(); up.Clear(); }
+        internal static void Clear() { held.Clear(); EndFrame(); mouse = null; }
+    }
+}
+
+namespace UnityEngine.InputSystem
+{
+    public class InputValue
+    {
+        readonly object value;
+        public InputValue(object value) { this.value = value; }
+        public object Get() => value;
+        public T Get<T>()
+        {
+            if (value is T t) return t;
+            if (value == null) return default;
+            if (typeof(T) == typeof(Vector2) && value is Vector3 v3) return (T)(object)(Vector2)v3;
+            return (T)Convert.ChangeType(value, typeof(T));
+        }
+        public bool isPressed => value switch
+        {
+            bool b => b,
+            Vector2 v => v != Vector2.zero,
+            Vector3 v => v != Vector3.zero,
+            IConvertible c => c.ToDouble(null) != 0,
+            _ => false
+        };
+    }
+
+    public class PlayerInput : MonoBehaviour
+    {
+        public void Trigger(string action, object value)
+        {
+            if (!isActiveAndEnabled) return;
+            InputValue iv = new InputValue(value);
+            foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+                if (mb.awoken && !mb.destroyed) Engine.SendByName(mb, "On" + action, iv);
+        }
+    }
+}

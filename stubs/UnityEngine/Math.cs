@@ -1,0 +1,269 @@
+// Stand-in for the Unity engine (which can't be had here): vectors, quaternions and other math types.
+using System;
+using System.Globalization;
+
+namespace UnityEngine;
+
+public struct Vector2
+{
+    public float x, y;
+    public Vector2(float x, float y) { this.x = x; this.y = y; }
+    public static Vector2 zero => new Vector2(0, 0);
+    public float magnitude => MathF.Sqrt(x * x + y * y);
+    public float sqrMagnitude => x * x + y * y;
+    public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
+    public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
+    public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
+    public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
+    public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
+    public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
+    public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
+    public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
+    public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
+    public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
+    public override bool Equals(object o) => o is Vector2 v && x == v.x && y == v.y;
+    public override int GetHashCode() => HashCode.Combine(x, y);
+    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
+}
+
+public struct Vector3
+{
+    public float x, y, z;
+    public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+    public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
+    public static Vector3 zero => new Vector3(0, 0, 0);
+    public static Vector3 one => new Vector3(1, 1, 1);
+    public static Vector3 up => new Vector3(0, 1, 0);
+    public static Vector3 down => new Vector3(0, -1, 0);
+    public static Vector3 left => new Vector3(-1, 0, 0);
+    public static Vector3 right => new Vector3(1, 0, 0);
+    public static Vector3 forward => new Vector3(0, 0, 1);
+    public static Vector3 back => new Vector3(0, 0, -1);
+    public float this[int i] { get => i == 0 ? x : i == 1 ? y : z; set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; } }
+    public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
+    public float sqrMagnitude => x * x + y * y + z * z;
+    public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
+    public void Normalize() { this = normalized; }
+    public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
+    public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
+    public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+    public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+    public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n)
+    {
+        float s = Dot(n, n);
+        return s < 1e-12f ? v : v - n * (Dot(v, n) / s);
+    }
+    public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
+    public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
+    public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
+    public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+    public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
+    public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
+    public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
+    public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
+    public override bool Equals(object o) => o is Vector3 v && x == v.x && y == v.y && z == v.z;
+    public override int GetHashCode() => HashCode.Combine(x, y, z);
+    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
+}
+
+public struct Vector4
+{
+    public float x, y, z, w;
+    public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    public static Vector4 zero => new Vector4(0, 0, 0, 0);
+
+}
+
+public struct Quaternion
+{
+    public float x, y, z, w;
+    public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    public static Quaternion identity => new Quaternion(0, 0, 0, 1);
+
+    public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+        a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+        a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
+        a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
+        a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+
+    public static Vector3 operator *(Quaternion q, Vector3 v)
+    {
+        Vector3 u = new Vector3(q.x, q.y, q.z);
+        Vector3 t = 2f * Vector3.Cross(u, v);
+        return v + q.w * t + Vector3.Cross(u, t);
+    }
+
+    public static Quaternion AngleAxis(float angle, Vector3 axis)
+    {
+        axis = axis.normalized;
+        float h = angle * Mathf.Deg2Rad * 0.5f, s = MathF.Sin(h);
+        return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(h));
+    }
+
+    // Unity order: Z, then X, then Y (q = Ry * Rx * Rz).
+    public static Quaternion Euler(float x, float y, float z) =>
+        AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+    public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
+
+    public Vector3 eulerAngles
+    {
+        get
+        {
+            float m12 = 2 * (y * z - w * x), m02 = 2 * (x * z + w * y), m22 = 1 - 2 * (x * x + y * y);
+            float m10 = 2 * (x * y + w * z), m11 = 1 - 2 * (x * x + z * z);
+            float ex, ey, ez;
+            if (MathF.Abs(m12) < 0.99999f)
+            {
+                ex = MathF.Asin(-m12); ey = MathF.Atan2(m02, m22); ez = MathF.Atan2(m10, m11);
+            }
+            else
+            {
+                float m00 = 1 - 2 * (y * y + z * z), m20 = 2 * (x * z - w * y);
+                ex = m12 < 0 ? MathF.PI / 2 : -MathF.PI / 2; ey = MathF.Atan2(-m20, m00); ez = 0;
+            }
+            return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
+        }
+    }
+    static float Wrap(float a) { a %= 360f; if (a < 0) a += 360f; return a >= 360f ? 0 : a; }
+
+    public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+    public static Quaternion LookRotation(Vector3 forward, Vector3 up)
+    {
+        Vector3 f = forward.normalized;
+        if (f == Vector3.zero) return identity;
+        Quaternion q = Euler(-MathF.Asin(Mathf.Clamp(f.y, -1, 1)) * Mathf.Rad2Deg, MathF.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
+        Vector3 u0 = q * Vector3.up, u = Vector3.ProjectOnPlane(up, f).normalized;
+        if (u == Vector3.zero) return q;
+        return AngleAxis(MathF.Atan2(Vector3.Dot(f, Vector3.Cross(u0, u)), Vector3.Dot(u0, u)) * Mathf.Rad2Deg, f) * q;
+    }
+
+    public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
+    public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+    Quaternion Normalized() { float m = MathF.Sqrt(Dot(this, this)); return new Quaternion(x / m, y / m, z / m, w / m); }
+
+    public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
+    {
+        t = Mathf.Clamp01(t);
+        if (Dot(a, b) < 0) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+        return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).Normalized();
+    }
+
+    public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+    {
+        t = Mathf.Clamp01(t);
+        float d = Dot(a, b);
+        if (d < 0) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
+        if (d > 0.9995f) return Lerp(a, b, t);
+        float th = MathF.Acos(d), s = MathF.Sin(th), wa = MathF.Sin((1 - t) * th) / s, wb = MathF.Sin(t * th) / s;
+        return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
+    }
+
+}
+
+public static class Mathf
+{
+    public const float PI = MathF.PI;
+    public const float Deg2Rad = MathF.PI / 180f;
+    public const float Rad2Deg = 180f / MathF.PI;
+    public const float Infinity = float.PositiveInfinity;
+    public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
+    public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
+    public static float Clamp01(float v) => Clamp(v, 0, 1);
+    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+    public static float Abs(float v) => MathF.Abs(v);
+    public static int Abs(int v) => Math.Abs(v);
+    public static float Sqrt(float v) => MathF.Sqrt(v);
+    public static float Sin(float v) => MathF.Sin(v);
+    public static float Cos(float v) => MathF.Cos(v);
+    public static float Atan2(float y, float x) => MathF.Atan2(y, x);
+    public static float Min(float a, float b) => a < b ? a : b;
+    public static int Min(int a, int b) => a < b ? a : b;
+    public static float Max(float a, float b) => a > b ? a : b;
+    public static int Max(int a, int b) => a > b ? a : b;
+    public static float Round(float v) => MathF.Round(v, MidpointRounding.ToEven);
+    public static int FloorToInt(float v) => (int)MathF.Floor(v);
+    public static int CeilToInt(float v) => (int)MathF.Ceiling(v);
+    public static int RoundToInt(float v) => (int)MathF.Round(v, MidpointRounding.ToEven);
+    public static bool Approximately(float a, float b) => MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), 1e-44f);
+    public static float MoveTowards(float cur, float target, float maxDelta) =>
+        MathF.Abs(target - cur) <= maxDelta ? target : cur + MathF.Sign(target - cur) * maxDelta;
+}
+
+public struct Color
+{
+    public float r, g, b, a;
+    public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+    public Color(float r, float g, float b) : this(r, g, b, 1) { }
+    public static Color white => new Color(1, 1, 1, 1);
+    public static Color black => new Color(0, 0, 0, 1);
+    public static Color red => new Color(1, 0, 0, 1);
+    public static Color green => new Color(0, 1, 0, 1);
+    public static Color clear => new Color(0, 0, 0, 0);
+}
+
+public struct Bounds
+{
+    public Vector3 center { get; set; }
+    public Vector3 extents { get; set; }
+    public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+    public Vector3 size { get => extents * 2; set => extents = value * 0.5f; }
+    public Vector3 min => center - extents;
+    public Vector3 max => center + extents;
+    public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
+    public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
+    public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
+    public bool Contains(Vector3 p) =>
+        p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
+    public bool Intersects(Bounds b) =>
+        min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
+}
+
+public struct Ray
+{
+    Vector3 dir;
+    public Vector3 origin { get; set; }
+    public Vector3 direction { get => dir; set => dir = value.normalized; }
+    public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
+    public Vector3 GetPoint(float d) => origin + dir * d;
+}
+
+public static class Random
+{
+    static System.Random rng = new System.Random();
+    public static void InitState(int seed) { rng = new System.Random(seed); }
+    public static int Range(int min, int max) => min >= max ? min : rng.Next(min, max);
+    public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
+    public static float value => (float)rng.NextDouble();
+}
+
+public struct Keyframe
+{
+    public float time, value;
+    public Keyframe(float time, float value) { this.time = time; this.value = value; }
+}
+
+[Serializable]
+public class AnimationCurve
+{
+    public Keyframe[] keys;
+    public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
+    public float Evaluate(float t)
+    {
+        if (keys.Length == 0) return 0;
+        if (t <= keys[0].time) return keys[0].value;
+        for (int i = 1; i < keys.Length; i++)
+        {
+            if (t <= keys[i].time)
+            {
+                Keyframe a = keys[i - 1], b = keys[i];
+                float span = b.time - a.time;
+                return span <= 0 ? b.value : a.value + (b.value - a.value) * (t - a.time) / span;
+            }
+        }
+        return keys[keys.Length - 1].value;
+    }
+}

@@ -1,0 +1,105 @@
+// Stand-in for the Unity engine (which can't be had here): Transform hierarchy and RectTransform.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine;
+
+public class Transform : Component, IEnumerable
+{
+    internal Transform parentField;
+    internal List<Transform> children = new List<Transform>();
+    public Vector3 localPosition = Vector3.zero;
+    public Quaternion localRotation = Quaternion.identity;
+    public Vector3 localScale = Vector3.one;
+
+    public Transform parent { get => parentField; set => SetParent(value, true); }
+    public Transform root { get { Transform t = this; while (t.parentField != null) t = t.parentField; return t; } }
+    public int childCount => children.Count;
+    public Transform GetChild(int index) => children[index];
+    public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+
+    public void SetParent(Transform p) => SetParent(p, true);
+    public void SetParent(Transform p, bool worldPositionStays)
+    {
+        if (p == parentField) return;
+        for (Transform t = p; t != null; t = t.parentField) if (t == this) return;
+        bool wasActive = gameObject.activeInHierarchy;
+        Vector3 wp = position, ws = lossyScale;
+        Quaternion wr = rotation;
+        parentField?.children.Remove(this);
+        parentField = p;
+        p?.children.Add(this);
+        if (worldPositionStays)
+        {
+            position = wp;
+            rotation = wr;
+            Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+            localScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
+        }
+        if (wasActive != gameObject.activeInHierarchy) Engine.Refresh(gameObject, true);
+    }
+    static float Div(float a, float b) => b == 0 ? 0 : a / b;
+
+    public Vector3 position
+    {
+        get => parentField == null ? localPosition : parentField.TransformPoint(localPosition);
+        set => localPosition = parentField == null ? value : parentField.InverseTransformPoint(value);
+    }
+    public Quaternion rotation
+    {
+        get => parentField == null ? localRotation : parentField.rotation * localRotation;
+        set => localRotation = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value;
+    }
+    public Vector3 lossyScale => parentField == null ? localScale : Vector3.Scale(parentField.lossyScale, localScale);
+    public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+    public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+    public Vector3 up => rotation * Vector3.up;
+    public Vector3 right => rotation * Vector3.right;
+    public Vector3 forward => rotation * Vector3.forward;
+
+    public Vector3 TransformPoint(Vector3 p)
+    {
+        Vector3 v = localPosition + localRotation * Vector3.Scale(localScale, p);
+        return parentField == null ? v : parentField.TransformPoint(v);
+    }
+    public Vector3 InverseTransformPoint(Vector3 p)
+    {
+        Vector3 v = Quaternion.Inverse(localRotation) * ((parentField == null ? p : parentField.InverseTransformPoint(p)) - localPosition);
+        return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
+    }
+    public Vector3 TransformDirection(Vector3 d) => rotation * d;
+    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+
+    public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+    public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+    public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+    {
+        Vector3 d = worldPosition - position;
+        if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
+    }
+    public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
+    public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
+
+    public Transform Find(string n)
+    {
+        Transform t = this;
+        foreach (string part in n.Split('/'))
+        {
+            Transform next = null;
+            foreach (Transform c in t.children) if (c.gameObject.name == part) { next = c; break; }
+            if (next == null) return null;
+            t = next;
+        }
+        return t;
+    }
+}
+
+public class RectTransform : Transform
+{
+    public Vector2 sizeDelta = new Vector2(100, 100);
+    public Vector2 anchoredPosition
+    {
+        get => new Vector2(localPosition.x, localPosition.y);
+        set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+    }
+}

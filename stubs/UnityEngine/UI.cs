@@ -1,0 +1,97 @@
+// Stand-in for the Unity engine (which can't be had here): UnityEvents, the event system and the UI components.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        // Serialized so that Instantiate copies the listeners (standing in for the inspector's persistent calls).
+        [SerializeField] internal List<Delegate> calls = new List<Delegate>();
+        public void RemoveAllListeners() => calls.Clear();
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => calls.Add(call);
+        public void RemoveListener(UnityAction call) => calls.Remove(call);
+        public void Invoke() { foreach (Delegate d in calls.ToArray()) ((UnityAction)d)(); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => calls.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
+        public void Invoke(T0 arg0) { foreach (Delegate d in calls.ToArray()) ((UnityAction<T0>)d)(arg0); }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler { }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+
+    public class EventSystem : MonoBehaviour
+    {
+        public static EventSystem current { get; set; }
+        void OnEnable() { if (current == null) current = this; }
+        void OnDisable() { if (current == this) current = null; }
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem) { }
+        public GameObject selectedObject { get; set; }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public Vector2 position { get; set; }
+    }
+
+    public class EventTrigger : MonoBehaviour
+    {
+        [Serializable]
+        public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : MonoBehaviour
+    {
+        public Color color = Color.white;
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1f;
+    }
+
+    public class Selectable : MonoBehaviour
+    {
+        public bool interactable = true;
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable]
+        public class ButtonClickedEvent : Events.UnityEvent { }
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+        public void Click()
+        {
+            if (interactable && isActiveAndEnabled) onClick.Invoke();
+        }
+    }
+}
