@@ -129,7 +129,7 @@ public static partial class Forge
             case "click":
                 foreach (Button button in Object.FindObjectsOfType<Button>())
                 {
-                    if (button.gameObject.name == w[1])
+                    if (button.gameObject.name == string.Join(" ", w, 1, w.Length - 1))
                     {
                         button.Click();
                     }

@@ -21,13 +21,14 @@ public class ItemComponent : MonoBehaviour
     string connectionCode;
 
     /// <summary>
-    /// The connection part is built on first use, so prefabs, which never wake, still have a code.
+    /// The connection part is rebuilt on every read: ConnectionSlot.Connect builds the ItemCode
+    /// before it calls InitializeConnectionCode, and prefabs never wake.
     /// </summary>
     public string CompleteCode
     {
         get
         {
-            if (connectionCode == null) InitializeConnectionCode();
+            InitializeConnectionCode();
             return componentType + "." + materialType + "." + enchantmentType + connectionCode;
         }
     }

@@ -1,32 +1,17 @@
-// Stands in for Cinemachine (brain): on the main camera, each LateUpdate it aims the live
-// virtual camera at its LookAt target and copies that camera's pose and field of view.
+// Stands in for Cinemachine (brain): on the main camera, each LateUpdate it aims the live (the one
+// active and enabled) virtual camera at its LookAt target and copies its pose and field of view.
 using UnityEngine;
 
 namespace Cinemachine
 {
     public class CinemachineBrain : MonoBehaviour
     {
-        /// <summary>Active and enabled, highest Priority, the most recently enabled on ties.</summary>
-        public CinemachineVirtualCamera ActiveVirtualCamera
-        {
-            get
-            {
-                CinemachineVirtualCamera live = null;
-                foreach (CinemachineVirtualCamera vcam in FindObjectsOfType<CinemachineVirtualCamera>())
-                {
-                    if (!vcam.isActiveAndEnabled)
-                        continue;
-                    if (live == null || vcam.Priority > live.Priority
-                        || (vcam.Priority == live.Priority && vcam.enableOrder > live.enableOrder))
-                        live = vcam;
-                }
-                return live;
-            }
-        }
-
         void LateUpdate()
         {
-            CinemachineVirtualCamera live = ActiveVirtualCamera;
+            CinemachineVirtualCamera live = null;
+            foreach (CinemachineVirtualCamera vcam in FindObjectsOfType<CinemachineVirtualCamera>())
+                if (vcam.isActiveAndEnabled)
+                    live = vcam;
             if (live == null)
                 return;
 

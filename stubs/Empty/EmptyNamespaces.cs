@@ -1,30 +1,21 @@
-// Stands in for namespaces that the game scripts import but never use: the ProCamera2D asset,
-// Mirror's Chat and MultipleScenes examples and Unity's root namespace. A namespace exists for
-// `using` only if it holds a type, so each gets one internal placeholder.
+// Stands in for namespaces that the game scripts import but never use (ProCamera2D, Mirror's Chat and
+// MultipleScenes examples, Unity's root namespace); a namespace exists for `using` only if it holds a type.
 namespace Com.LuisPedroFonseca.ProCamera2D
 {
-    internal static class ProCamera2DPlaceholder
-    {
-    }
+    internal static class Placeholder { }
 }
 
 namespace Mirror.Examples.Chat
 {
-    internal static class ChatPlaceholder
-    {
-    }
+    internal static class Placeholder { }
 }
 
 namespace Mirror.Examples.MultipleScenes
 {
-    internal static class MultipleScenesPlaceholder
-    {
-    }
+    internal static class Placeholder { }
 }
 
 namespace Unity
 {
-    internal static class UnityPlaceholder
-    {
-    }
+    internal static class Placeholder { }
 }

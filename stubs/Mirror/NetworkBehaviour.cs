@@ -10,20 +10,10 @@ namespace Mirror
         public bool isClient => NetworkClient.active;
         public bool isLocalPlayer => netIdentity != null && netIdentity.isLocalPlayer;
         public bool hasAuthority => netIdentity != null && netIdentity.hasAuthority;
-        public uint netId => netIdentity != null ? netIdentity.netId : 0;
         public NetworkConnectionToClient connectionToClient => netIdentity != null ? netIdentity.connectionToClient : null;
 
-        /// <summary>The NetworkIdentity on this object or the nearest parent.</summary>
-        public NetworkIdentity netIdentity
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parent)
-                    if (t.GetComponent<NetworkIdentity>() != null)
-                        return t.GetComponent<NetworkIdentity>();
-                return null;
-            }
-        }
+        // The NetworkIdentity on this object or the nearest parent.
+        public NetworkIdentity netIdentity => GetComponentInParent<NetworkIdentity>();
 
         public virtual void OnStartServer() { }
         public virtual void OnStartClient() { }

@@ -8,7 +8,7 @@ namespace Mirror
 
         protected NetworkConnection(int connectionId) => this.connectionId = connectionId;
 
-        /// <summary>This connection's player object.</summary>
+        // This connection's player object.
         public NetworkIdentity identity { get; internal set; }
     }
 

@@ -20,16 +20,14 @@ namespace Mirror
 
         State state => states.GetValue(this, identity => new State());
 
-        /// <summary>Given on spawn, or on first access for objects never spawned.</summary>
+        // Given on spawn, or on first access for objects never spawned.
         public uint netId => state.netId != 0 ? state.netId : (state.netId = NetworkServer.NextNetId());
         public NetworkConnectionToClient connectionToClient { get => state.owner; internal set => state.owner = value; }
         internal bool spawned { get => state.spawned; set => state.spawned = value; }
-        public bool isServer => NetworkServer.active;
-        public bool isClient => NetworkClient.active;
         public bool isLocalPlayer => NetworkClient.connection != null && NetworkClient.connection.identity == this;
         public bool hasAuthority => connectionToClient != null && connectionToClient == NetworkServer.localConnection;
 
-        /// <summary>Replaces any owner; an object never spawned counts as spawned from here on.</summary>
+        // Replaces any owner; an object never spawned counts as spawned from here on.
         public bool AssignClientAuthority(NetworkConnectionToClient conn)
         {
             if (conn == null)
@@ -54,7 +52,7 @@ namespace Mirror
             NotifyAuthority();
         }
 
-        /// <summary>Fires OnStartAuthority/OnStopAuthority when the local connection gains/loses ownership.</summary>
+        // Fires OnStartAuthority/OnStopAuthority when the local connection gains/loses ownership.
         internal void NotifyAuthority()
         {
             bool has = hasAuthority;
@@ -64,7 +62,7 @@ namespace Mirror
             ForEachBehaviour(has ? (Action<NetworkBehaviour>)(b => b.OnStartAuthority()) : b => b.OnStopAuthority());
         }
 
-        /// <summary>Calls on the NetworkBehaviours of this object and its children that belong to it.</summary>
+        // Calls on the NetworkBehaviours of this object and its children that belong to it.
         internal void ForEachBehaviour(Action<NetworkBehaviour> call)
         {
             foreach (NetworkBehaviour behaviour in GetComponentsInChildren<NetworkBehaviour>(true))

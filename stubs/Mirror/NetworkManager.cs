@@ -10,23 +10,18 @@ namespace Mirror
     {
         public static NetworkManager singleton { get; internal set; }
 
-        public bool dontDestroyOnLoad = true;
-        public bool autoCreatePlayer = true;
         public GameObject playerPrefab;
         public List<GameObject> spawnPrefabs = new List<GameObject>();
 
-        /// <summary>With dontDestroyOnLoad a second manager destroys itself, as in Mirror.</summary>
+        // A second manager destroys itself, as in Mirror.
         public virtual void Awake()
         {
-            if (dontDestroyOnLoad)
+            if (singleton != null && singleton != this)
             {
-                if (singleton != null && singleton != this)
-                {
-                    Destroy(gameObject);
-                    return;
-                }
-                DontDestroyOnLoad(gameObject);
+                Destroy(gameObject);
+                return;
             }
+            DontDestroyOnLoad(gameObject);
             singleton = this;
         }
 
@@ -43,31 +38,24 @@ namespace Mirror
             NetworkServer.StartHost();
             OnStartServer();
             NetworkServer.SpawnObjects();
-            AddPlayer(NetworkServer.localConnection);
+            OnServerAddPlayer(NetworkServer.localConnection);
         }
 
-        /// <summary>Host hook: a further, non-local connection with its own player.</summary>
+        // Host hook: a further, non-local connection with its own player.
         public NetworkConnectionToClient AddRemoteClient()
         {
             NetworkConnectionToClient conn = NetworkServer.AddConnection();
-            AddPlayer(conn);
+            OnServerAddPlayer(conn);
             return conn;
         }
 
-        void AddPlayer(NetworkConnectionToClient conn)
-        {
-            OnServerConnect(conn);
-            if (autoCreatePlayer)
-                OnServerAddPlayer(conn);
-        }
-
-        /// <summary>Loads the scene (its scene objects spawn), then re-adds players lost with the old scene.</summary>
+        // Loads the scene (its scene objects spawn), then re-adds players lost with the old scene.
         public void ServerChangeScene(string newSceneName)
         {
             SceneManager.LoadScene(newSceneName);
             OnServerSceneChanged(newSceneName);
             foreach (NetworkConnectionToClient conn in new List<NetworkConnectionToClient>(NetworkServer.connections.Values))
-                if (autoCreatePlayer && conn.identity == null)
+                if (conn.identity == null)
                     OnServerAddPlayer(conn);
         }
 
@@ -80,7 +68,6 @@ namespace Mirror
         }
 
         public virtual void OnStartServer() { }
-        public virtual void OnServerConnect(NetworkConnectionToClient conn) { }
         public virtual void OnServerSceneChanged(string sceneName) { }
     }
 }

@@ -15,7 +15,7 @@ namespace Mirror
         public static NetworkConnectionToClient localConnection { get; private set; }
         public static readonly Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
 
-        /// <summary>Starts afresh with the local connection; scene objects spawn on every scene load.</summary>
+        // Starts afresh with the local connection; scene objects spawn on every scene load.
         internal static void StartHost()
         {
             Shutdown();
@@ -24,8 +24,8 @@ namespace Mirror
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
-        /// <summary>Host hook: forgets all connections and stops server and client.</summary>
-        public static void Shutdown()
+        // Forgets all connections and stops server and client.
+        internal static void Shutdown()
         {
             SceneManager.sceneLoaded -= OnSceneLoaded;
             active = NetworkClient.active = false;
@@ -46,8 +46,8 @@ namespace Mirror
 
         static void OnSceneLoaded(Scene scene, LoadSceneMode mode) => SpawnObjects();
 
-        /// <summary>Spawns the live objects with a NetworkIdentity that are not spawned yet.</summary>
-        public static void SpawnObjects()
+        // Spawns the live objects with a NetworkIdentity that are not spawned yet.
+        internal static void SpawnObjects()
         {
             foreach (NetworkIdentity identity in UnityEngine.Object.FindObjectsOfType<NetworkIdentity>())
                 SpawnIdentity(identity);
@@ -67,7 +67,7 @@ namespace Mirror
             identity.NotifyAuthority();
         }
 
-        /// <summary>Mirror's host order: OnStartServer, OnStartAuthority, OnStartClient, OnStartLocalPlayer.</summary>
+        // Mirror's host order: OnStartServer, OnStartAuthority, OnStartClient, OnStartLocalPlayer.
         internal static void SpawnIdentity(NetworkIdentity identity)
         {
             if (identity.spawned)
@@ -109,7 +109,7 @@ namespace Mirror
     public static class NetworkClient
     {
         public static bool active { get; internal set; }
-        /// <summary>In host mode the same object as NetworkServer.localConnection.</summary>
+        // In host mode the same object as NetworkServer.localConnection.
         public static NetworkConnection connection { get; internal set; }
         public static NetworkIdentity localPlayer => connection != null ? connection.identity : null;
     }

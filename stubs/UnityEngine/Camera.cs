@@ -6,7 +6,7 @@ namespace UnityEngine;
 
 public class Camera : Behaviour
 {
-    public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f;
+    public float fieldOfView = 60f, nearClipPlane = 0.3f;
 
     public static Camera main
     {
@@ -46,8 +46,7 @@ public class Camera : Behaviour
 
 public struct Resolution
 {
-    public int width, height, refreshRate;
-    public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
+    public int refreshRate;
 }
 
 public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -56,9 +55,7 @@ public static class Screen
 {
     public static int width { get; set; } = 1920;
     public static int height { get; set; } = 1080;
-    public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-    public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-    public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+    public static Resolution currentResolution => new Resolution { refreshRate = 60 };
 }
 
 public enum CursorLockMode { None, Locked, Confined }
@@ -66,13 +63,11 @@ public enum CursorLockMode { None, Locked, Confined }
 public static class Cursor
 {
     public static CursorLockMode lockState { get; set; }
-    public static bool visible { get; set; } = true;
 }
 
 public static class Application
 {
     public static int targetFrameRate { get; set; } = -1;
-    public static bool isFocused { get; internal set; } = true;
     public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "UnityStandIn");
 }
 
@@ -81,7 +76,6 @@ public static class Time
     public static float time { get; internal set; }
     public static float deltaTime { get; internal set; }
     public static float fixedDeltaTime { get; set; } = 0.02f;
-    public static float timeScale { get; set; } = 1f;
     public static int frameCount { get; internal set; }
 }
 
@@ -91,5 +85,4 @@ public static class Debug
     public static void Log(object message) => Console.Out.WriteLine(Text(message));
     public static void LogWarning(object message) => Console.Out.WriteLine(Text(message));
     public static void LogError(object message) => Console.Out.WriteLine("ERROR: " + Text(message));
-    public static void LogException(Exception exception) => LogError(exception.GetType().Name + ": " + exception.Message);
 }

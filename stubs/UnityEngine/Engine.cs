@@ -9,8 +9,6 @@ namespace UnityEngine;
 
 public static class Engine
 {
-    internal enum Msg { Awake, OnEnable, OnDisable, Start, Update, LateUpdate, FixedUpdate, OnDestroy, OnTriggerEnter, OnTriggerExit, OnCollisionEnter, OnAnimatorIK, OnApplicationFocus }
-    static readonly string[] msgNames = Enum.GetNames(typeof(Msg));
     const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
     public static readonly List<GameObject> Objects = new List<GameObject>();
@@ -19,7 +17,6 @@ public static class Engine
     internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
     internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
     static readonly List<(Object obj, float due)> toDestroy = new List<(Object, float)>();
-    static readonly Dictionary<Type, MethodInfo[]> msgCache = new Dictionary<Type, MethodInfo[]>();
     static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
     static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
     static int deferDepth;
@@ -34,17 +31,20 @@ public static class Engine
         Time.fixedDeltaTime = deltaTime;
         Time.time += deltaTime;
         RunStarts();
-        Broadcast(Msg.FixedUpdate);
+        Broadcast("FixedUpdate");
         Physics.Step(deltaTime);
         RunStarts();
-        Broadcast(Msg.Update);
+        Broadcast("Update");
         RunInvokes();
         RunCoroutines();
         foreach (Component c in components.ToArray())
             if (c is Animator a && !a.destroyed && a.isActiveAndEnabled)
+            {
+                a.ResetIK();
                 foreach (Component s in a.gameObject.components.ToArray())
-                    if (s is MonoBehaviour mb && mb.started && mb.isActiveAndEnabled) Send(mb, Msg.OnAnimatorIK, 0);
-        Broadcast(Msg.LateUpdate);
+                    if (s is MonoBehaviour mb && mb.started && mb.isActiveAndEnabled) Send(mb, "OnAnimatorIK", 0);
+            }
+        Broadcast("LateUpdate");
         foreach (Component c in components.ToArray())
             if (c is ParentConstraint pc && !pc.destroyed && !pc.pendingDestroy && pc.isActiveAndEnabled) pc.Apply();
         RunDestroys();
@@ -64,9 +64,8 @@ public static class Engine
 
     public static void SendFocus(bool focus)
     {
-        Application.isFocused = focus;
         foreach (Component c in components.ToArray())
-            if (c is MonoBehaviour mb && !mb.destroyed && mb.awoken && mb.isActiveAndEnabled) Send(mb, Msg.OnApplicationFocus, focus);
+            if (c is MonoBehaviour mb && !mb.destroyed && mb.awoken && mb.isActiveAndEnabled) Send(mb, "OnApplicationFocus", focus);
     }
 
     public static void Reset()
@@ -79,7 +78,7 @@ public static class Engine
         deferDepth = 0;
         Time.time = 0; Time.deltaTime = 0; Time.fixedDeltaTime = 0.02f; Time.frameCount = 0;
         Input.Clear();
-        Cursor.lockState = CursorLockMode.None; Cursor.visible = true;
+        Cursor.lockState = CursorLockMode.None;
         Physics.Clear();
         UnityEngine.SceneManagement.SceneManager.Clear();
         UnityEngine.EventSystems.EventSystem.current = null;
@@ -91,11 +90,11 @@ public static class Engine
             if (c is MonoBehaviour mb && !mb.started && mb.awoken && !mb.destroyed && mb.enableSent)
             {
                 mb.started = true;
-                Send(mb, Msg.Start, null);
+                Send(mb, "Start", null);
             }
     }
 
-    static void Broadcast(Msg m)
+    static void Broadcast(string m)
     {
         foreach (Component c in components.ToArray())
             if (c is MonoBehaviour mb && mb.started && !mb.destroyed && mb.enableSent) Send(mb, m, null);
@@ -115,25 +114,11 @@ public static class Engine
         return found;
     }
 
-    internal static void Send(Object target, Msg m, object arg)
-    {
-        Type t = target.GetType();
-        if (!msgCache.TryGetValue(t, out MethodInfo[] ms))
-        {
-            ms = new MethodInfo[msgNames.Length];
-            for (int i = 0; i < ms.Length; i++) ms[i] = FindMethod(t, msgNames[i]);
-            msgCache[t] = ms;
-        }
-        MethodInfo mi = ms[(int)m];
-        if (mi != null) Call(target, mi, arg);
-    }
-
-    internal static bool SendByName(Object target, string name, object arg)
+    // Calls the message method of that name (found by reflection, private too) if the target has one.
+    internal static void Send(Object target, string name, object arg)
     {
         MethodInfo mi = FindMethod(target.GetType(), name);
-        if (mi == null) return false;
-        Call(target, mi, arg);
-        return true;
+        if (mi != null) Call(target, mi, arg);
     }
 
     static void Call(Object target, MethodInfo mi, object arg)
@@ -152,8 +137,7 @@ public static class Engine
     static void LogException(Exception ex, string where)
     {
         if (ex is TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
-        string site = ex.TargetSite != null ? ex.TargetSite.DeclaringType?.Name + "." + ex.TargetSite.Name : "?";
-        Debug.LogError(ex.GetType().Name + ": " + ex.Message + " (in " + where + ", thrown at " + site + ")");
+        Debug.LogError(ex.GetType().Name + ": " + ex.Message + " (in " + where + ", thrown at " + ex.TargetSite?.DeclaringType?.Name + "." + ex.TargetSite?.Name + ")");
     }
 
     // ---- lifecycle ----
@@ -166,8 +150,6 @@ public static class Engine
             if (type == typeof(RectTransform) && !(go.transform is RectTransform)) SwapToRect(go);
             return go.transform;
         }
-        foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-            if (rc.m_Type0 != null && go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0);
         Component c = (Component)Activator.CreateInstance(type, true);
         c.gameObject = go;
         FillEmptyCollections(c);
@@ -206,31 +188,33 @@ public static class Engine
             if (!c.awoken)
             {
                 c.awoken = true;
-                if (c is MonoBehaviour) Send(c, Msg.Awake, null);
+                Send(c, "Awake", null);
             }
             if (c is Behaviour b && b.enabled && !b.enableSent && !b.destroyed && b.gameObject.activeInHierarchy)
             {
                 b.enableSent = true;
-                if (b is MonoBehaviour) Send(b, Msg.OnEnable, null);
+                Send(b, "OnEnable", null);
             }
         }
         else if (c is Behaviour b && b.enableSent)
         {
-            b.enableSent = false;
             foreach (Coroutine co in coroutines) if (co.owner == b) co.done = true;
-            if (b is MonoBehaviour) Send(b, Msg.OnDisable, null);
+            Disable(b);
         }
+    }
+
+    static void Disable(Component c)
+    {
+        if (!(c is Behaviour b) || !b.enableSent) return;
+        b.enableSent = false;
+        Send(b, "OnDisable", null);
     }
 
     internal static void UpdateEnabled(Behaviour b)
     {
         if (deferDepth > 0 || !b.awoken || b.destroyed) return;
         if (b.enabled) Activate(b);
-        else if (b.enableSent)
-        {
-            b.enableSent = false;
-            if (b is MonoBehaviour) Send(b, Msg.OnDisable, null);
-        }
+        else Disable(b);
     }
 
     internal static IEnumerable<Object> Find(Type t)
@@ -246,7 +230,6 @@ public static class Engine
     internal static void QueueDestroy(Object obj, float delay)
     {
         if ((object)obj == null || obj.destroyed) return;
-        if (obj is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
         toDestroy.Add((obj, Time.time + delay));
         if (delay <= 0) obj.pendingDestroy = true;
     }
@@ -268,16 +251,16 @@ public static class Engine
         if (obj is GameObject go)
         {
             List<Component> all = new List<Component>(go.GetComponentsInChildren<Component>(true));
-            foreach (Component c in all) if (c is Behaviour b && b.enableSent) { b.enableSent = false; if (b is MonoBehaviour) Send(b, Msg.OnDisable, null); }
-            foreach (Component c in all) if (c.awoken && c is MonoBehaviour) Send(c, Msg.OnDestroy, null);
+            foreach (Component c in all) Disable(c);
+            foreach (Component c in all) if (c.awoken) Send(c, "OnDestroy", null);
             go.transform.parentField?.children.Remove(go.transform);
             go.transform.parentField = null;
             MarkDestroyed(go);
         }
         else if (obj is Component c)
         {
-            if (c is Behaviour b && b.enableSent) { b.enableSent = false; if (b is MonoBehaviour) Send(b, Msg.OnDisable, null); }
-            if (c.awoken && c is MonoBehaviour) Send(c, Msg.OnDestroy, null);
+            Disable(c);
+            if (c.awoken) Send(c, "OnDestroy", null);
             c.gameObject.components.Remove(c);
             c.destroyed = true;
         }
@@ -314,7 +297,7 @@ public static class Engine
             if (e.owner.destroyed) { invokes.Remove(e); continue; }
             if (Time.time + 1e-5f < e.due || !invokes.Contains(e)) continue;
             if (e.rate < 0) invokes.Remove(e); else e.due += Math.Max(e.rate, 1e-6f);
-            SendByName(e.owner, e.method, null);
+            Send(e.owner, e.method, null);
         }
     }
 
@@ -373,17 +356,8 @@ public static class Engine
     internal static Object Clone(Object original, Transform parent, bool setPose, Vector3 pos, Quaternion rot)
     {
         if ((object)original == null || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
-        GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
+        GameObject srcGo = original as GameObject ?? ((Component)original).gameObject;
         Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-        if (srcGo == null)
-        {
-            Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
-            map[original] = copy;
-            CopyFields(original, copy, map, 0);
-            copy.name = original.name + "(Clone)";
-            if (copy is ScriptableObject) assets.Add(copy);
-            return copy;
-        }
         List<(Component, Component)> pairs = new List<(Component, Component)>();
         deferDepth++;
         GameObject root;
@@ -408,7 +382,6 @@ public static class Engine
         };
         Transform st = src.transform, dt = go.transform;
         dt.localPosition = st.localPosition; dt.localRotation = st.localRotation; dt.localScale = st.localScale;
-        if (st is RectTransform sr) ((RectTransform)dt).sizeDelta = sr.sizeDelta;
         map[src] = go; map[st] = dt;
         foreach (Component c in src.components)
         {
@@ -455,8 +428,6 @@ public static class Engine
     {
         if (v == null || v is string) return v;
         if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;
-        if (v is Delegate d)
-            return d.Target is Object to && map.TryGetValue(to, out Object mt) ? Delegate.CreateDelegate(d.GetType(), mt, d.Method) : d;
         Type t = v.GetType();
         if (t.IsPrimitive || t.IsEnum || depth > 10) return v;
         if (v is Array a)
@@ -471,11 +442,10 @@ public static class Engine
             foreach (object e in (IList)v) n.Add(CopyValue(e, map, depth + 1));
             return n;
         }
-        if (t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace?.StartsWith("System") != true || v is UnityEngine.Events.UnityEventBase)
+        if (t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace?.StartsWith("System") != true)
         {
-            object n = t.IsValueType ? Activator.CreateInstance(t) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
-            if (!t.IsValueType && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                n = Activator.CreateInstance(t, true);
+            object n = t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
+                ? System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t) : Activator.CreateInstance(t, true);
             CopyFields(v, n, map, depth + 1);
             return n;
         }

@@ -6,10 +6,9 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        None = 0,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
+        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
         Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
     }
 
@@ -46,7 +45,6 @@ namespace UnityEngine.InputSystem
     {
         readonly object value;
         public InputValue(object value) { this.value = value; }
-        public object Get() => value;
         public T Get<T>()
         {
             if (value is T t) return t;
@@ -70,8 +68,8 @@ namespace UnityEngine.InputSystem
         {
             if (!isActiveAndEnabled) return;
             InputValue iv = new InputValue(value);
-            foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
-                if (mb.awoken && !mb.destroyed) Engine.SendByName(mb, "On" + action, iv);
+            foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>())
+                if (mb.awoken && !mb.destroyed) Engine.Send(mb, "On" + action, iv);
         }
     }
 }

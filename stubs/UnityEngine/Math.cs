@@ -12,11 +12,7 @@ public struct Vector2
     public float magnitude => MathF.Sqrt(x * x + y * y);
     public float sqrMagnitude => x * x + y * y;
     public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-    public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-    public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
-    public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-    public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
     public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
     public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
     public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
@@ -35,15 +31,12 @@ public struct Vector3
     public static Vector3 one => new Vector3(1, 1, 1);
     public static Vector3 up => new Vector3(0, 1, 0);
     public static Vector3 down => new Vector3(0, -1, 0);
-    public static Vector3 left => new Vector3(-1, 0, 0);
     public static Vector3 right => new Vector3(1, 0, 0);
     public static Vector3 forward => new Vector3(0, 0, 1);
-    public static Vector3 back => new Vector3(0, 0, -1);
     public float this[int i] { get => i == 0 ? x : i == 1 ? y : z; set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; } }
     public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
     public float sqrMagnitude => x * x + y * y + z * z;
     public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-    public void Normalize() { this = normalized; }
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
@@ -54,7 +47,6 @@ public struct Vector3
         float s = Dot(n, n);
         return s < 1e-12f ? v : v - n * (Dot(v, n) / s);
     }
-    public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
     public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
     public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -75,7 +67,6 @@ public struct Vector4
     public float x, y, z, w;
     public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
     public static Vector4 zero => new Vector4(0, 0, 0, 0);
-
 }
 
 public struct Quaternion
@@ -130,7 +121,6 @@ public struct Quaternion
     }
     static float Wrap(float a) { a %= 360f; if (a < 0) a += 360f; return a >= 360f ? 0 : a; }
 
-    public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
     public static Quaternion LookRotation(Vector3 forward, Vector3 up)
     {
         Vector3 f = forward.normalized;
@@ -151,17 +141,6 @@ public struct Quaternion
         if (Dot(a, b) < 0) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
         return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).Normalized();
     }
-
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-    {
-        t = Mathf.Clamp01(t);
-        float d = Dot(a, b);
-        if (d < 0) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
-        if (d > 0.9995f) return Lerp(a, b, t);
-        float th = MathF.Acos(d), s = MathF.Sin(th), wa = MathF.Sin((1 - t) * th) / s, wb = MathF.Sin(t * th) / s;
-        return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-    }
-
 }
 
 public static class Mathf
@@ -175,22 +154,12 @@ public static class Mathf
     public static float Clamp01(float v) => Clamp(v, 0, 1);
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static float Abs(float v) => MathF.Abs(v);
-    public static int Abs(int v) => Math.Abs(v);
     public static float Sqrt(float v) => MathF.Sqrt(v);
     public static float Sin(float v) => MathF.Sin(v);
     public static float Cos(float v) => MathF.Cos(v);
     public static float Atan2(float y, float x) => MathF.Atan2(y, x);
-    public static float Min(float a, float b) => a < b ? a : b;
-    public static int Min(int a, int b) => a < b ? a : b;
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
-    public static float Round(float v) => MathF.Round(v, MidpointRounding.ToEven);
-    public static int FloorToInt(float v) => (int)MathF.Floor(v);
-    public static int CeilToInt(float v) => (int)MathF.Ceiling(v);
-    public static int RoundToInt(float v) => (int)MathF.Round(v, MidpointRounding.ToEven);
-    public static bool Approximately(float a, float b) => MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), 1e-44f);
-    public static float MoveTowards(float cur, float target, float maxDelta) =>
-        MathF.Abs(target - cur) <= maxDelta ? target : cur + MathF.Sign(target - cur) * maxDelta;
 }
 
 public struct Color
@@ -199,10 +168,8 @@ public struct Color
     public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
     public Color(float r, float g, float b) : this(r, g, b, 1) { }
     public static Color white => new Color(1, 1, 1, 1);
-    public static Color black => new Color(0, 0, 0, 1);
     public static Color red => new Color(1, 0, 0, 1);
     public static Color green => new Color(0, 1, 0, 1);
-    public static Color clear => new Color(0, 0, 0, 0);
 }
 
 public struct Bounds
@@ -216,10 +183,6 @@ public struct Bounds
     public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
     public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
     public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
-    public bool Contains(Vector3 p) =>
-        p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
-    public bool Intersects(Bounds b) =>
-        min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
 }
 
 public struct Ray
@@ -237,7 +200,6 @@ public static class Random
     public static void InitState(int seed) { rng = new System.Random(seed); }
     public static int Range(int min, int max) => min >= max ? min : rng.Next(min, max);
     public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
-    public static float value => (float)rng.NextDouble();
 }
 
 public struct Keyframe

@@ -31,8 +31,6 @@ public class Object
     public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, default, default);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
         (T)Engine.Clone(original, null, true, position, rotation);
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-        (T)Engine.Clone(original, parent, true, position, rotation);
 
     public static void Destroy(Object obj, float t = 0) => Engine.QueueDestroy(obj, t);
     public static void DontDestroyOnLoad(Object target)
@@ -70,12 +68,7 @@ public sealed class GameObject : Object
         components.Add(tr);
         Engine.Register(this, tr);
     }
-    public GameObject() : this("New Game Object") { }
     public GameObject(string name) : this(name, false) { }
-    public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0)
-    {
-        foreach (Type t in components) if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
-    }
 
     public Transform transform => tr;
     internal void SwapTransform(Transform t) { tr = t; components[0] = t; }
@@ -87,7 +80,6 @@ public sealed class GameObject : Object
         activeSelfField = value;
         Engine.Refresh(this, true);
     }
-    public bool CompareTag(string t) => tag == t;
 
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
     public Component AddComponent(Type type) => Engine.AddComponent(this, type);
@@ -96,11 +88,6 @@ public sealed class GameObject : Object
     {
         foreach (Component c in components) if (c is T t) return t;
         return default;
-    }
-    public Component GetComponent(Type type)
-    {
-        foreach (Component c in components) if (type.IsInstanceOfType(c)) return c;
-        return null;
     }
     public T[] GetComponents<T>()
     {
@@ -155,11 +142,7 @@ public class Component : Object
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
     public override string name { get => gameObject.name; set => gameObject.name = value; }
-    public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-    public bool CompareTag(string t) => gameObject.tag == t;
     public T GetComponent<T>() => gameObject.GetComponent<T>();
-    public Component GetComponent(Type type) => gameObject.GetComponent(type);
-    public T[] GetComponents<T>() => gameObject.GetComponents<T>();
     public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
@@ -183,17 +166,8 @@ public class MonoBehaviour : Behaviour
     internal bool started;
     public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1);
     public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
-    public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
     public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-    public bool IsInvoking() => Engine.invokes.Exists(i => i.owner == this);
-    public bool IsInvoking(string methodName) => Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
     public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-    public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-    public void StopCoroutine(IEnumerator routine)
-    {
-        foreach (Coroutine c in Engine.coroutines) if (c.owner == this && c.stack.Count > 0 && c.stack.ToArray()[^1] == routine) c.done = true;
-    }
-    public void StopAllCoroutines() { foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true; }
 }
 
 public class ScriptableObject : Object
@@ -204,8 +178,8 @@ public class ScriptableObject : Object
         ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
         Engine.FillEmptyCollections(so);
         Engine.assets.Add(so);
-        Engine.Send(so, Engine.Msg.Awake, null);
-        Engine.Send(so, Engine.Msg.OnEnable, null);
+        Engine.Send(so, "Awake", null);
+        Engine.Send(so, "OnEnable", null);
         return so;
     }
 }

@@ -5,16 +5,12 @@ using System.Collections.Generic;
 namespace UnityEngine;
 
 public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+public enum ForceMode { Force, Impulse }
 
 public struct LayerMask
 {
     static readonly string[] names = new string[32];
     static int next = 8;
-    static LayerMask()
-    {
-        names[0] = "Default"; names[1] = "TransparentFX"; names[2] = "Ignore Raycast"; names[4] = "Water"; names[5] = "UI";
-    }
     public int value { get; set; }
     public static implicit operator int(LayerMask m) => m.value;
     public static implicit operator LayerMask(int v) => new LayerMask { value = v };
@@ -26,7 +22,6 @@ public struct LayerMask
         names[next] = layerName;
         return next++;
     }
-    public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
     public static int GetMask(params string[] layerNames)
     {
         int m = 0;
@@ -84,7 +79,7 @@ public class SphereCollider : Collider
 public class CharacterController : Collider
 {
     public Vector3 center = Vector3.zero;
-    public float height = 2f, radius = 0.5f, stepOffset = 0.3f;
+    public float height = 2f, radius = 0.5f;
     public Vector3 velocity { get; private set; }
     public bool isGrounded { get; private set; }
     public override Bounds bounds
@@ -100,8 +95,8 @@ public class CharacterController : Collider
     public void Move(Vector3 motion)
     {
         if (!Live) return;
-        List<Collider> others = Physics.Solid(c => c == this || c.transform == transform || IsUnder(c.transform));
-        Vector3 moved = Physics.Sweep(bounds, motion, others, stepOffset, out bool grounded, null);
+        List<Collider> others = Physics.Solid(c => IsUnder(c.transform));
+        Vector3 moved = Physics.Sweep(bounds, motion, others, out bool grounded, null);
         transform.position += moved;
         isGrounded = grounded;
         velocity = Time.deltaTime > 0 ? moved / Time.deltaTime : Vector3.zero;
@@ -118,24 +113,15 @@ public class Rigidbody : Component
 {
     public Vector3 velocity;
     public bool isKinematic;
-    public bool useGravity = true;
-    public float mass = 1f;
-    public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-    {
-        if (mode == ForceMode.Force) force *= Time.fixedDeltaTime / mass;
-        else if (mode == ForceMode.Acceleration) force *= Time.fixedDeltaTime;
-        else if (mode == ForceMode.Impulse) force /= mass;
-        velocity += force;
-    }
+    public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) =>
+        velocity += mode == ForceMode.Force ? force * Time.fixedDeltaTime : force;
 }
 
 public class Collision
 {
     public Vector3 relativeVelocity { get; internal set; }
     public Collider collider { get; internal set; }
-    public Rigidbody rigidbody { get; internal set; }
     public GameObject gameObject => collider.gameObject;
-    public Transform transform => rigidbody != null ? rigidbody.transform : collider.transform;
 }
 
 public struct RaycastHit
@@ -144,14 +130,11 @@ public struct RaycastHit
     public Vector3 normal { get; set; }
     public float distance { get; set; }
     public Collider collider { get; internal set; }
-    public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-    public Transform transform => rigidbody != null ? rigidbody.transform : collider?.transform;
 }
 
 public static class Physics
 {
     public const int DefaultRaycastLayers = ~4;
-    public const int AllLayers = ~0;
     public static Vector3 gravity = new Vector3(0, -9.81f, 0);
     static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
     static HashSet<(Collider, Collider)> triggers = new HashSet<(Collider, Collider)>();
@@ -184,7 +167,7 @@ public static class Physics
     static Bounds Offset(Bounds b, Vector3 d) => new Bounds(b.center + d, b.size);
 
     // Moves box by delta one axis at a time (y, x, z), stopping at solid colliders it was not already inside.
-    internal static Vector3 Sweep(Bounds box, Vector3 delta, List<Collider> others, float stepOffset, out bool grounded, List<(Collider, int)> hits)
+    internal static Vector3 Sweep(Bounds box, Vector3 delta, List<Collider> others, out bool grounded, List<(Collider, int)> hits)
     {
         const float eps = 1e-4f;
         Bounds[] ob = new Bounds[others.Count];
@@ -193,32 +176,23 @@ public static class Physics
         grounded = false;
         foreach (int axis in new[] { 1, 0, 2 })
         {
-            for (int attempt = 0; attempt < 3; attempt++)
+            float d = delta[axis];
+            if (d == 0) continue;
+            Bounds before = Offset(box, moved);
+            Vector3 step = Vector3.zero; step[axis] = d;
+            Bounds after = Offset(before, step);
+            int blocker = -1;
+            for (int i = 0; i < ob.Length; i++)
             {
-                float d = delta[axis];
-                if (d == 0) break;
-                Bounds before = Offset(box, moved);
-                Vector3 step = Vector3.zero; step[axis] = d;
-                Bounds after = Offset(before, step);
-                int blocker = -1;
-                for (int i = 0; i < ob.Length; i++)
-                {
-                    if (!Overlap(after, ob[i], eps) || Overlap(before, ob[i], eps)) continue;
-                    float allowed = d > 0 ? ob[i].min[axis] - before.max[axis] : ob[i].max[axis] - before.min[axis];
-                    if (d > 0 ? allowed < d : allowed > d) { d = d > 0 ? Math.Max(0, allowed) : Math.Min(0, allowed); blocker = i; }
-                }
-                if (blocker >= 0 && axis != 1 && stepOffset > 0)
-                {
-                    float lift = ob[blocker].max.y - before.min.y;
-                    if (lift > 0 && lift <= stepOffset) { moved.y += lift + eps; continue; }
-                }
-                moved[axis] += d;
-                if (blocker >= 0)
-                {
-                    if (axis == 1 && delta.y < 0) grounded = true;
-                    hits?.Add((others[blocker], axis));
-                }
-                break;
+                if (!Overlap(after, ob[i], eps) || Overlap(before, ob[i], eps)) continue;
+                float allowed = d > 0 ? ob[i].min[axis] - before.max[axis] : ob[i].max[axis] - before.min[axis];
+                if (d > 0 ? allowed < d : allowed > d) { d = d > 0 ? Math.Max(0, allowed) : Math.Min(0, allowed); blocker = i; }
+            }
+            moved[axis] += d;
+            if (blocker >= 0)
+            {
+                if (axis == 1 && delta.y < 0) grounded = true;
+                hits?.Add((others[blocker], axis));
             }
         }
         return moved;
@@ -233,7 +207,7 @@ public static class Physics
         foreach (Component comp in Engine.components.ToArray())
         {
             if (!(comp is Rigidbody rb) || rb.isKinematic || rb.destroyed || !rb.gameObject.activeInHierarchy) continue;
-            if (rb.useGravity) rb.velocity += gravity * dt;
+            rb.velocity += gravity * dt;
             List<Collider> own = solid.FindAll(c => bodyOf[c] == rb);
             if (own.Count == 0) { rb.transform.position += rb.velocity * dt; continue; }
             Bounds box = own[0].bounds;
@@ -241,7 +215,7 @@ public static class Physics
             List<Collider> others = solid.FindAll(c => bodyOf[c] != rb);
             List<(Collider, int)> hits = new List<(Collider, int)>();
             Vector3 v = rb.velocity;
-            Vector3 moved = Sweep(box, v * dt, others, 0, out bool grounded, hits);
+            Vector3 moved = Sweep(box, v * dt, others, out bool grounded, hits);
             rb.transform.position += moved;
             foreach (var (other, axis) in hits)
             {
@@ -250,10 +224,10 @@ public static class Physics
                 Vector3 rel = v - (orb != null ? orb.velocity : Vector3.zero);
                 now.Add((own[0], other));
                 if (contacts.Contains((own[0], other))) continue;
-                SendAll(rb.gameObject, Engine.Msg.OnCollisionEnter, new Collision { collider = other, rigidbody = orb, relativeVelocity = rel });
-                Collision back = new Collision { collider = own[0], rigidbody = rb, relativeVelocity = rel };
-                SendAll(other.gameObject, Engine.Msg.OnCollisionEnter, back);
-                if (orb != null && orb.gameObject != other.gameObject) SendAll(orb.gameObject, Engine.Msg.OnCollisionEnter, back);
+                SendAll(rb.gameObject, "OnCollisionEnter", new Collision { collider = other, relativeVelocity = rel });
+                Collision back = new Collision { collider = own[0], relativeVelocity = rel };
+                SendAll(other.gameObject, "OnCollisionEnter", back);
+                if (orb != null && orb.gameObject != other.gameObject) SendAll(orb.gameObject, "OnCollisionEnter", back);
             }
             if (grounded)
             {
@@ -282,14 +256,14 @@ public static class Physics
                 if (!Overlap(bs[i], bs[j], 0)) continue;
                 var key = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
                 now.Add(key);
-                if (!triggers.Contains(key)) TriggerPair(key.Item1, key.Item2, Engine.Msg.OnTriggerEnter);
+                if (!triggers.Contains(key)) TriggerPair(key.Item1, key.Item2, "OnTriggerEnter");
             }
         foreach (var key in triggers)
-            if (!now.Contains(key) && key.Item1.Live && key.Item2.Live) TriggerPair(key.Item1, key.Item2, Engine.Msg.OnTriggerExit);
+            if (!now.Contains(key) && key.Item1.Live && key.Item2.Live) TriggerPair(key.Item1, key.Item2, "OnTriggerExit");
         triggers = now;
     }
 
-    static void TriggerPair(Collider a, Collider b, Engine.Msg m)
+    static void TriggerPair(Collider a, Collider b, string m)
     {
         SendAll(a.gameObject, m, b);
         Rigidbody ra = a.attachedRigidbody;
@@ -299,7 +273,7 @@ public static class Physics
         if (rb != null && rb.gameObject != b.gameObject) SendAll(rb.gameObject, m, a);
     }
 
-    static void SendAll(GameObject go, Engine.Msg m, object arg)
+    static void SendAll(GameObject go, string m, object arg)
     {
         if (go.destroyed) return;
         foreach (Component c in go.components.ToArray())
@@ -325,6 +299,15 @@ public static class Physics
         return true;
     }
 
+    static bool RaySphere(Ray ray, Vector3 c, float r, out float t, out Vector3 n)
+    {
+        Vector3 oc = ray.origin - c;
+        float b = Vector3.Dot(oc, ray.direction), disc = b * b - (oc.sqrMagnitude - r * r);
+        t = disc < 0 ? -1 : -b - Mathf.Sqrt(disc);
+        n = (ray.GetPoint(t) - c).normalized;
+        return t >= 0;
+    }
+
     static Vector3 Closest(Bounds b, Vector3 p) => Vector3.Min(Vector3.Max(p, b.min), b.max);
 
     static bool Cast(Ray ray, float radius, out RaycastHit hit, float maxDistance, int layerMask, QueryTriggerInteraction q)
@@ -336,7 +319,9 @@ public static class Physics
         {
             if (!Accept(c, layerMask, q)) continue;
             Bounds b = c.bounds;
-            if (!RayBox(ray.origin, ray.direction, new Bounds(b.center, b.size + Vector3.one * (2 * radius)), out float t, out Vector3 n) || t > best) continue;
+            float t; Vector3 n;
+            if (!(c is SphereCollider ? RaySphere(ray, b.center, b.extents.x + radius, out t, out n)
+                : RayBox(ray.origin, ray.direction, new Bounds(b.center, b.size + Vector3.one * (2 * radius)), out t, out n)) || t > best) continue;
             best = t; found = true;
             Vector3 p = ray.GetPoint(t);
             hit = new RaycastHit { collider = c, distance = t, normal = n, point = radius > 0 ? Closest(b, p) : p };
@@ -348,24 +333,12 @@ public static class Physics
         QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
         Cast(ray, 0, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
-    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-        Cast(new Ray(origin, direction), 0, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
     public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
         QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
         Cast(ray, radius, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
-    public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-    {
-        List<Collider> list = new List<Collider>();
-        foreach (Collider c in Live())
-            if (Accept(c, layerMask, queryTriggerInteraction) && (Closest(c.bounds, position) - position).sqrMagnitude <= radius * radius) list.Add(c);
-        return list.ToArray();
-    }
-
     public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
         QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-        OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
+        Live().Exists(c => Accept(c, layerMask, queryTriggerInteraction) && (Closest(c.bounds, position) - position).sqrMagnitude <= radius * radius);
 }

@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine (which can't be had here): Transform hierarchy and RectTransform.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine;
 
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
     internal Transform parentField;
     internal List<Transform> children = new List<Transform>();
@@ -16,9 +15,7 @@ public class Transform : Component, IEnumerable
     public Transform root { get { Transform t = this; while (t.parentField != null) t = t.parentField; return t; } }
     public int childCount => children.Count;
     public Transform GetChild(int index) => children[index];
-    public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
-    public void SetParent(Transform p) => SetParent(p, true);
     public void SetParent(Transform p, bool worldPositionStays)
     {
         if (p == parentField) return;
@@ -67,18 +64,14 @@ public class Transform : Component, IEnumerable
         Vector3 v = Quaternion.Inverse(localRotation) * ((parentField == null ? p : parentField.InverseTransformPoint(p)) - localPosition);
         return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
     }
-    public Vector3 TransformDirection(Vector3 d) => rotation * d;
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
-    public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-    public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-    public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+
+    public void LookAt(Vector3 worldPosition)
     {
         Vector3 d = worldPosition - position;
-        if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
+        if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, Vector3.up);
     }
     public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
-    public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
 
     public Transform Find(string n)
     {
@@ -94,12 +87,4 @@ public class Transform : Component, IEnumerable
     }
 }
 
-public class RectTransform : Transform
-{
-    public Vector2 sizeDelta = new Vector2(100, 100);
-    public Vector2 anchoredPosition
-    {
-        get => new Vector2(localPosition.x, localPosition.y);
-        set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-    }
-}
+public class RectTransform : Transform { }

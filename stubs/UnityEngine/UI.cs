@@ -11,16 +11,14 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        // Serialized so that Instantiate copies the listeners (standing in for the inspector's persistent calls).
-        [SerializeField] internal List<Delegate> calls = new List<Delegate>();
-        public void RemoveAllListeners() => calls.Clear();
+        // Runtime listeners: like Unity's, Instantiate does not copy them.
+        internal List<Delegate> calls = new List<Delegate>();
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void Invoke() { foreach (Delegate d in calls.ToArray()) ((UnityAction)d)(); }
     }
 
@@ -28,16 +26,14 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
         public void Invoke(T0 arg0) { foreach (Delegate d in calls.ToArray()) ((UnityAction<T0>)d)(arg0); }
     }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
 
     public class EventSystem : MonoBehaviour
     {
@@ -55,7 +51,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
     }
 
     public class EventTrigger : MonoBehaviour
