@@ -8,15 +8,13 @@ public class AutoFlip : MonoBehaviour
 
     public void FlipRightPage()
     {
-        if (ControledBook.currentPage + 2 > ControledBook.bookPages.Length)
-            return;
-        ControledBook.currentPage += 2;
+        if (ControledBook.currentPage + 2 <= ControledBook.bookPages.Length)
+            ControledBook.currentPage += 2;
     }
 
     public void FlipLeftPage()
     {
-        if (ControledBook.currentPage - 2 < 0)
-            return;
-        ControledBook.currentPage -= 2;
+        if (ControledBook.currentPage >= 2)
+            ControledBook.currentPage -= 2;
     }
 }

@@ -2,34 +2,28 @@
 // active and enabled) virtual camera at its LookAt target and copies its pose and field of view.
 using UnityEngine;
 
-namespace Cinemachine
+namespace Cinemachine;
+
+public class CinemachineBrain : MonoBehaviour
 {
-    public class CinemachineBrain : MonoBehaviour
+    void LateUpdate()
     {
-        void LateUpdate()
+        CinemachineVirtualCamera live = null;
+        foreach (CinemachineVirtualCamera vcam in FindObjectsOfType<CinemachineVirtualCamera>())
+            if (vcam.isActiveAndEnabled)
+                live = vcam;
+        if (live == null)
+            return;
+
+        Transform vcamTransform = live.transform;
+        if (live.LookAt != null)
         {
-            CinemachineVirtualCamera live = null;
-            foreach (CinemachineVirtualCamera vcam in FindObjectsOfType<CinemachineVirtualCamera>())
-                if (vcam.isActiveAndEnabled)
-                    live = vcam;
-            if (live == null)
-                return;
-
-            Transform vcamTransform = live.transform;
-            if (live.LookAt != null)
-            {
-                CinemachineComposer composer = live.GetCinemachineComponent<CinemachineComposer>();
-                Vector3 offset = composer != null ? composer.m_TrackedObjectOffset : Vector3.zero;
-                Vector3 target = live.LookAt.position + live.LookAt.rotation * offset;
-                if ((target - vcamTransform.position).sqrMagnitude > 0.000001f)
-                    vcamTransform.LookAt(target);
-            }
-
-            transform.position = vcamTransform.position;
-            transform.rotation = vcamTransform.rotation;
-            Camera camera = GetComponent<Camera>();
-            if (camera != null)
-                camera.fieldOfView = live.m_Lens.FieldOfView;
+            CinemachineComposer composer = live.GetCinemachineComponent<CinemachineComposer>();
+            Vector3 offset = composer != null ? composer.m_TrackedObjectOffset : Vector3.zero;
+            vcamTransform.LookAt(live.LookAt.position + live.LookAt.rotation * offset);
         }
+        transform.position = vcamTransform.position;
+        transform.rotation = vcamTransform.rotation;
+        GetComponent<Camera>().fieldOfView = live.m_Lens.FieldOfView;
     }
 }

@@ -3,29 +3,25 @@
 using System;
 using UnityEngine;
 
-namespace Cinemachine
+namespace Cinemachine;
+
+[Serializable]
+public struct LensSettings
 {
-    [Serializable]
-    public struct LensSettings
-    {
-        public float FieldOfView;
-    }
+    public float FieldOfView;
+}
 
-    public class CinemachineComposer : MonoBehaviour
-    {
-        // Added to the LookAt target's position, in the target's local frame.
-        public Vector3 m_TrackedObjectOffset = Vector3.zero;
-    }
+public class CinemachineComposer : MonoBehaviour
+{
+    // Added to the LookAt target's position, in the target's local frame.
+    public Vector3 m_TrackedObjectOffset = Vector3.zero;
+}
 
-    public class CinemachineVirtualCamera : MonoBehaviour
-    {
-        public Transform LookAt;
-        public LensSettings m_Lens = new LensSettings { FieldOfView = 60f };
+public class CinemachineVirtualCamera : MonoBehaviour
+{
+    public Transform LookAt;
+    public LensSettings m_Lens = new LensSettings { FieldOfView = 60f };
 
-        // The pipeline component of type T: here one on the same object, or null.
-        public T GetCinemachineComponent<T>() where T : CinemachineComposer
-        {
-            return GetComponent<T>();
-        }
-    }
+    // The pipeline component of type T: here one on the same object, or null.
+    public T GetCinemachineComponent<T>() where T : CinemachineComposer => GetComponent<T>();
 }

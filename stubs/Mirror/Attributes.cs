@@ -2,19 +2,12 @@
 // process: these are plain markers, Commands and Rpcs are ordinary calls and SyncVars ordinary fields.
 using System;
 
-namespace Mirror
-{
-    public interface NetworkMessage { }
+namespace Mirror;
 
-    public class SyncVarAttribute : Attribute { }
-
-    public class CommandAttribute : Attribute { public bool requiresAuthority = true; }
-
-    public class ClientRpcAttribute : Attribute { public bool includeOwner = true; }
-
-    public class TargetRpcAttribute : Attribute { }
-
-    public class ServerAttribute : Attribute { }
-
-    public class ClientAttribute : Attribute { }
-}
+public interface NetworkMessage { }
+public class SyncVarAttribute : Attribute { }
+public class CommandAttribute : Attribute { public bool requiresAuthority = true; }
+public class ClientRpcAttribute : Attribute { public bool includeOwner = true; }
+public class TargetRpcAttribute : Attribute { }
+public class ServerAttribute : Attribute { }
+public class ClientAttribute : Attribute { }

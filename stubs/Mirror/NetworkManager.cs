@@ -4,70 +4,50 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-namespace Mirror
+namespace Mirror;
+
+public class NetworkManager : MonoBehaviour
 {
-    public class NetworkManager : MonoBehaviour
+    public static NetworkManager singleton { get; internal set; }
+
+    public GameObject playerPrefab;
+    public List<GameObject> spawnPrefabs = new List<GameObject>();
+
+    public virtual void Awake()
     {
-        public static NetworkManager singleton { get; internal set; }
-
-        public GameObject playerPrefab;
-        public List<GameObject> spawnPrefabs = new List<GameObject>();
-
-        // A second manager destroys itself, as in Mirror.
-        public virtual void Awake()
-        {
-            if (singleton != null && singleton != this)
-            {
-                Destroy(gameObject);
-                return;
-            }
-            DontDestroyOnLoad(gameObject);
-            singleton = this;
-        }
-
-        public virtual void Start() { }
-
-        public virtual void OnDestroy()
-        {
-            if (ReferenceEquals(singleton, this))
-                NetworkServer.Shutdown();
-        }
-
-        public void StartHost()
-        {
-            NetworkServer.StartHost();
-            OnStartServer();
-            NetworkServer.SpawnObjects();
-            OnServerAddPlayer(NetworkServer.localConnection);
-        }
-
-        // Host hook: a further, non-local connection with its own player.
-        public NetworkConnectionToClient AddRemoteClient()
-        {
-            NetworkConnectionToClient conn = NetworkServer.AddConnection();
-            OnServerAddPlayer(conn);
-            return conn;
-        }
-
-        // Loads the scene (its scene objects spawn), then re-adds players lost with the old scene.
-        public void ServerChangeScene(string newSceneName)
-        {
-            SceneManager.LoadScene(newSceneName);
-            OnServerSceneChanged(newSceneName);
-            foreach (NetworkConnectionToClient conn in new List<NetworkConnectionToClient>(NetworkServer.connections.Values))
-                if (conn.identity == null)
-                    OnServerAddPlayer(conn);
-        }
-
-        public virtual void OnServerAddPlayer(NetworkConnectionToClient conn)
-        {
-            if (playerPrefab == null)
-                Debug.LogError("The PlayerPrefab is empty on the NetworkManager");
-            else
-                NetworkServer.AddPlayerForConnection(conn, Instantiate(playerPrefab));
-        }
-
-        public virtual void OnStartServer() { }
-        public virtual void OnServerSceneChanged(string sceneName) { }
+        DontDestroyOnLoad(gameObject);
+        singleton = this;
     }
+
+    public virtual void Start() { }
+
+    public void StartHost()
+    {
+        NetworkServer.StartHost();
+        NetworkServer.SpawnObjects();
+        OnServerAddPlayer(NetworkServer.localConnection);
+    }
+
+    // Host hook: a further, non-local connection with its own player.
+    public NetworkConnectionToClient AddRemoteClient()
+    {
+        NetworkConnectionToClient conn = NetworkServer.AddConnection();
+        OnServerAddPlayer(conn);
+        return conn;
+    }
+
+    // Loads the scene (its scene objects spawn), then re-adds players lost with the old scene.
+    public void ServerChangeScene(string newSceneName)
+    {
+        SceneManager.LoadScene(newSceneName);
+        OnServerSceneChanged(newSceneName);
+        foreach (NetworkConnectionToClient conn in NetworkServer.connections.Values)
+            if (conn.identity == null)
+                OnServerAddPlayer(conn);
+    }
+
+    public virtual void OnServerAddPlayer(NetworkConnectionToClient conn) =>
+        NetworkServer.AddPlayerForConnection(conn, Instantiate(playerPrefab));
+
+    public virtual void OnServerSceneChanged(string sceneName) { }
 }

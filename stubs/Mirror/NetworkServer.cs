@@ -4,113 +4,86 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-namespace Mirror
+namespace Mirror;
+
+public static class NetworkServer
 {
-    public static class NetworkServer
+    static uint nextNetId;
+
+    public static bool active { get; private set; }
+    public static NetworkConnectionToClient localConnection { get; private set; }
+    public static readonly Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
+
+    // Starts afresh with the local connection; scene objects spawn on every scene load.
+    internal static void StartHost()
     {
-        static uint nextNetId = 1;
-        static int nextConnectionId;
-
-        public static bool active { get; private set; }
-        public static NetworkConnectionToClient localConnection { get; private set; }
-        public static readonly Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
-
-        // Starts afresh with the local connection; scene objects spawn on every scene load.
-        internal static void StartHost()
-        {
-            Shutdown();
-            active = NetworkClient.active = true;
-            NetworkClient.connection = localConnection = AddConnection();
-            SceneManager.sceneLoaded += OnSceneLoaded;
-        }
-
-        // Forgets all connections and stops server and client.
-        internal static void Shutdown()
-        {
-            SceneManager.sceneLoaded -= OnSceneLoaded;
-            active = NetworkClient.active = false;
-            NetworkClient.connection = localConnection = null;
-            connections.Clear();
-            nextNetId = 1;
-            nextConnectionId = 0;
-        }
-
-        internal static NetworkConnectionToClient AddConnection()
-        {
-            NetworkConnectionToClient conn = new NetworkConnectionToClient(nextConnectionId++);
-            connections.Add(conn.connectionId, conn);
-            return conn;
-        }
-
-        internal static uint NextNetId() => nextNetId++;
-
-        static void OnSceneLoaded(Scene scene, LoadSceneMode mode) => SpawnObjects();
-
-        // Spawns the live objects with a NetworkIdentity that are not spawned yet.
-        internal static void SpawnObjects()
-        {
-            foreach (NetworkIdentity identity in UnityEngine.Object.FindObjectsOfType<NetworkIdentity>())
-                SpawnIdentity(identity);
-        }
-
-        public static void Spawn(GameObject obj, NetworkConnection ownerConnection = null)
-        {
-            NetworkIdentity identity = obj.GetComponent<NetworkIdentity>();
-            if (identity == null)
-            {
-                Debug.LogError("Spawn: " + obj.name + " has no NetworkIdentity");
-                return;
-            }
-            if (ownerConnection != null)
-                identity.connectionToClient = ownerConnection as NetworkConnectionToClient;
-            SpawnIdentity(identity);
-            identity.NotifyAuthority();
-        }
-
-        // Mirror's host order: OnStartServer, OnStartAuthority, OnStartClient, OnStartLocalPlayer.
-        internal static void SpawnIdentity(NetworkIdentity identity)
-        {
-            if (identity.spawned)
-                return;
-            identity.spawned = true;
-            uint unused = identity.netId;
-            identity.ForEachBehaviour(b => b.OnStartServer());
-            identity.NotifyAuthority();
-            identity.ForEachBehaviour(b => b.OnStartClient());
-            if (identity.isLocalPlayer)
-                identity.ForEachBehaviour(b => b.OnStartLocalPlayer());
-        }
-
-        public static bool AddPlayerForConnection(NetworkConnectionToClient conn, GameObject player)
-        {
-            NetworkIdentity identity = player.GetComponent<NetworkIdentity>();
-            if (identity == null || conn.identity != null)
-            {
-                Debug.LogError("AddPlayer: " + player.name + " has no NetworkIdentity or the player already exists");
-                return false;
-            }
-            conn.identity = identity;
-            identity.connectionToClient = conn;
-            SpawnIdentity(identity);
-            return true;
-        }
-
-        public static void Destroy(GameObject obj)
-        {
-            if (obj == null)
-                return;
-            NetworkIdentity identity = obj.GetComponent<NetworkIdentity>();
-            if (identity != null && identity.spawned)
-                identity.ForEachBehaviour(b => b.OnStopClient());
-            UnityEngine.Object.Destroy(obj);
-        }
+        SceneManager.sceneLoaded -= SpawnObjects;
+        SceneManager.sceneLoaded += SpawnObjects;
+        connections.Clear();
+        nextNetId = 0;
+        active = NetworkClient.active = true;
+        NetworkClient.connection = localConnection = AddConnection();
     }
 
-    public static class NetworkClient
+    internal static NetworkConnectionToClient AddConnection()
     {
-        public static bool active { get; internal set; }
-        // In host mode the same object as NetworkServer.localConnection.
-        public static NetworkConnection connection { get; internal set; }
-        public static NetworkIdentity localPlayer => connection != null ? connection.identity : null;
+        NetworkConnectionToClient conn = new NetworkConnectionToClient(connections.Count);
+        connections.Add(conn.connectionId, conn);
+        return conn;
     }
+
+    internal static uint NextNetId() => ++nextNetId;
+
+    // Spawns the live objects with a NetworkIdentity that are not spawned yet.
+    internal static void SpawnObjects(Scene scene = default, LoadSceneMode mode = default)
+    {
+        foreach (NetworkIdentity identity in Object.FindObjectsOfType<NetworkIdentity>())
+            SpawnIdentity(identity);
+    }
+
+    public static void Spawn(GameObject obj, NetworkConnection ownerConnection = null)
+    {
+        NetworkIdentity identity = obj.GetComponent<NetworkIdentity>();
+        if (ownerConnection != null)
+            identity.connectionToClient = (NetworkConnectionToClient)ownerConnection;
+        SpawnIdentity(identity);
+    }
+
+    // Mirror's host order: OnStartServer, OnStartAuthority, OnStartClient, OnStartLocalPlayer.
+    internal static void SpawnIdentity(NetworkIdentity identity)
+    {
+        if (identity.spawned)
+            return;
+        identity.spawned = true;
+        _ = identity.netId;
+        identity.ForEachBehaviour(b => b.OnStartServer());
+        identity.NotifyAuthority();
+        identity.ForEachBehaviour(b => b.OnStartClient());
+        if (identity.isLocalPlayer)
+            identity.ForEachBehaviour(b => b.OnStartLocalPlayer());
+    }
+
+    public static bool AddPlayerForConnection(NetworkConnectionToClient conn, GameObject player)
+    {
+        conn.identity = player.GetComponent<NetworkIdentity>();
+        conn.identity.connectionToClient = conn;
+        SpawnIdentity(conn.identity);
+        return true;
+    }
+
+    public static void Destroy(GameObject obj)
+    {
+        NetworkIdentity identity = obj.GetComponent<NetworkIdentity>();
+        if (identity.spawned)
+            identity.ForEachBehaviour(b => b.OnStopClient());
+        Object.Destroy(obj);
+    }
+}
+
+public static class NetworkClient
+{
+    public static bool active { get; internal set; }
+    // In host mode the same object as NetworkServer.localConnection.
+    public static NetworkConnection connection { get; internal set; }
+    public static NetworkIdentity localPlayer => connection?.identity;
 }

@@ -4,28 +4,23 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TMPro
-{
-    public class TMP_Text : Graphic
-    {
-        [SerializeField]
-        protected string m_text = "";
+namespace TMPro;
 
-        public virtual string text
+public class TMP_Text : Graphic
+{
+    [SerializeField]
+    protected string m_text = "";
+
+    public virtual string text
+    {
+        get => m_text;
+        set
         {
-            get { return m_text; }
-            set
-            {
-                if (m_text == value)
-                    return;
-                m_text = value;
-                if (gameObject.activeInHierarchy && enabled)
-                    Console.WriteLine("[" + gameObject.name + "] " + value);
-            }
+            if (m_text != value && isActiveAndEnabled)
+                Console.WriteLine("[" + gameObject.name + "] " + value);
+            m_text = value;
         }
     }
-
-    public class TextMeshProUGUI : TMP_Text
-    {
-    }
 }
+
+public class TextMeshProUGUI : TMP_Text { }

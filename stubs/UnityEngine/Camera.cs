@@ -8,15 +8,7 @@ public class Camera : Behaviour
 {
     public float fieldOfView = 60f, nearClipPlane = 0.3f;
 
-    public static Camera main
-    {
-        get
-        {
-            foreach (Component c in Engine.components)
-                if (c is Camera cam && !cam.destroyed && cam.isActiveAndEnabled && cam.gameObject.tag == "MainCamera") return cam;
-            return null;
-        }
-    }
+    public static Camera main => Engine.components.Find(c => c is Camera cam && !cam.destroyed && cam.isActiveAndEnabled && cam.gameObject.tag == "MainCamera") as Camera;
 
     float TanHalf => MathF.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
     static float Aspect => (float)Screen.width / Screen.height;
@@ -24,24 +16,17 @@ public class Camera : Behaviour
     public Vector3 WorldToScreenPoint(Vector3 p)
     {
         Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-        float th = TanHalf;
-        return new Vector3(Screen.width * 0.5f * (1 + l.x / (l.z * th * Aspect)), Screen.height * 0.5f * (1 + l.y / (l.z * th)), l.z);
+        return new Vector3(Screen.width * 0.5f * (1 + l.x / (l.z * TanHalf * Aspect)), Screen.height * 0.5f * (1 + l.y / (l.z * TanHalf)), l.z);
     }
 
     public Ray ScreenPointToRay(Vector3 p)
     {
-        float th = TanHalf;
-        Vector3 d = new Vector3((p.x / Screen.width * 2 - 1) * th * Aspect, (p.y / Screen.height * 2 - 1) * th, 1);
-        Vector3 wd = transform.rotation * d;
-        return new Ray(transform.position + wd * nearClipPlane, wd);
+        Vector3 d = transform.rotation * new Vector3((p.x / Screen.width * 2 - 1) * TanHalf * Aspect, (p.y / Screen.height * 2 - 1) * TanHalf, 1);
+        return new Ray(transform.position + d * nearClipPlane, d);
     }
 
-    public Vector3 ViewportToWorldPoint(Vector3 v)
-    {
-        float th = TanHalf;
-        Vector3 l = new Vector3((v.x * 2 - 1) * th * Aspect * v.z, (v.y * 2 - 1) * th * v.z, v.z);
-        return transform.position + transform.rotation * l;
-    }
+    public Vector3 ViewportToWorldPoint(Vector3 v) =>
+        transform.position + transform.rotation * new Vector3((v.x * 2 - 1) * TanHalf * Aspect * v.z, (v.y * 2 - 1) * TanHalf * v.z, v.z);
 }
 
 public struct Resolution

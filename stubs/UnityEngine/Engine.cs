@@ -41,8 +41,7 @@ public static class Engine
             if (c is Animator a && !a.destroyed && a.isActiveAndEnabled)
             {
                 a.ResetIK();
-                foreach (Component s in a.gameObject.components.ToArray())
-                    if (s is MonoBehaviour mb && mb.started && mb.isActiveAndEnabled) Send(mb, "OnAnimatorIK", 0);
+                foreach (MonoBehaviour mb in a.gameObject.GetComponents<MonoBehaviour>()) if (mb.started && mb.isActiveAndEnabled) Send(mb, "OnAnimatorIK", 0);
             }
         Broadcast("LateUpdate");
         foreach (Component c in components.ToArray())
@@ -70,9 +69,9 @@ public static class Engine
 
     public static void Reset()
     {
-        foreach (GameObject go in Objects) go.destroyed = true;
-        foreach (Component c in components) c.destroyed = true;
-        foreach (Object o in assets) o.destroyed = true;
+        Objects.ForEach(o => o.destroyed = true);
+        components.ForEach(c => c.destroyed = true);
+        assets.ForEach(a => a.destroyed = true);
         Objects.Clear(); components.Clear(); assets.Clear();
         invokes.Clear(); coroutines.Clear(); toDestroy.Clear();
         deferDepth = 0;
@@ -104,41 +103,22 @@ public static class Engine
     static MethodInfo FindMethod(Type t, string name)
     {
         if (methodCache.TryGetValue((t, name), out MethodInfo found)) return found;
-        for (Type b = t; b != null && b != typeof(MonoBehaviour) && b != typeof(ScriptableObject) && b != typeof(object); b = b.BaseType)
-        {
-            foreach (MethodInfo mi in b.GetMethods(All))
-                if (mi.Name == name && mi.GetParameters().Length <= 1 && !mi.IsAbstract) { found = mi; break; }
-            if (found != null) break;
-        }
-        methodCache[(t, name)] = found;
-        return found;
+        for (Type b = t; found == null && b != typeof(Object); b = b.BaseType)
+            found = Array.Find(b.GetMethods(All), mi => mi.Name == name && mi.GetParameters().Length <= 1);
+        return methodCache[(t, name)] = found;
     }
 
     // Calls the message method of that name (found by reflection, private too) if the target has one.
     internal static void Send(Object target, string name, object arg)
     {
         MethodInfo mi = FindMethod(target.GetType(), name);
-        if (mi != null) Call(target, mi, arg);
+        try { mi?.Invoke(target, mi.GetParameters().Length == 1 ? new[] { arg } : null); }
+        catch (Exception ex) { LogException(ex.InnerException ?? ex, mi.DeclaringType.Name + "." + mi.Name); }
     }
 
-    static void Call(Object target, MethodInfo mi, object arg)
-    {
-        try
-        {
-            object r = mi.Invoke(target, mi.GetParameters().Length == 1 ? new[] { arg } : null);
-            if (r is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e);
-        }
-        catch (Exception ex)
-        {
-            LogException(ex, mi.DeclaringType.Name + "." + mi.Name);
-        }
-    }
-
-    static void LogException(Exception ex, string where)
-    {
-        if (ex is TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
+    // Like Unity, an exception in a script is logged and the frame goes on.
+    static void LogException(Exception ex, string where) =>
         Debug.LogError(ex.GetType().Name + ": " + ex.Message + " (in " + where + ", thrown at " + ex.TargetSite?.DeclaringType?.Name + "." + ex.TargetSite?.Name + ")");
-    }
 
     // ---- lifecycle ----
     internal static void Register(GameObject go, Transform t) { Objects.Add(go); components.Add(t); }
@@ -213,17 +193,14 @@ public static class Engine
     internal static void UpdateEnabled(Behaviour b)
     {
         if (deferDepth > 0 || !b.awoken || b.destroyed) return;
-        if (b.enabled) Activate(b);
-        else Disable(b);
+        if (b.enabled) Activate(b); else Disable(b);
     }
 
-    internal static IEnumerable<Object> Find(Type t)
+    internal static IEnumerable<T> Find<T>()
     {
-        if (t == typeof(GameObject) || t == typeof(Object))
-            foreach (GameObject go in Objects.ToArray()) if (!go.destroyed && go.activeInHierarchy) yield return go;
-        foreach (Component c in components.ToArray())
-            if (t.IsInstanceOfType(c) && !c.destroyed && c.gameObject.activeInHierarchy) yield return c;
-        foreach (Object a in assets.ToArray()) if (t.IsInstanceOfType(a) && !a.destroyed) yield return a;
+        foreach (GameObject go in Objects.ToArray()) if (go is T t && !go.destroyed && go.activeInHierarchy) yield return t;
+        foreach (Component c in components.ToArray()) if (c is T t && !c.destroyed && c.gameObject.activeInHierarchy) yield return t;
+        foreach (Object a in assets.ToArray()) if (a is T t && !a.destroyed) yield return t;
     }
 
     // ---- destruction ----
@@ -250,7 +227,7 @@ public static class Engine
         if (obj.destroyed) return;
         if (obj is GameObject go)
         {
-            List<Component> all = new List<Component>(go.GetComponentsInChildren<Component>(true));
+            Component[] all = go.GetComponentsInChildren<Component>(true);
             foreach (Component c in all) Disable(c);
             foreach (Component c in all) if (c.awoken) Send(c, "OnDestroy", null);
             go.transform.parentField?.children.Remove(go.transform);
@@ -284,33 +261,23 @@ public static class Engine
     }
 
     // ---- invoke and coroutines ----
-    internal static void AddInvoke(MonoBehaviour mb, string method, float time, float rate)
-    {
-        if (FindMethod(mb.GetType(), method) == null) { Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + method + " couldn't be called."); return; }
+    internal static void AddInvoke(MonoBehaviour mb, string method, float time, float rate) =>
         invokes.Add(new InvokeEntry { owner = mb, method = method, due = Time.time + time, rate = rate });
-    }
 
     static void RunInvokes()
     {
         foreach (InvokeEntry e in invokes.ToArray())
         {
-            if (e.owner.destroyed) { invokes.Remove(e); continue; }
-            if (Time.time + 1e-5f < e.due || !invokes.Contains(e)) continue;
-            if (e.rate < 0) invokes.Remove(e); else e.due += Math.Max(e.rate, 1e-6f);
+            if (e.owner.destroyed || Time.time + 1e-5f < e.due || !invokes.Contains(e)) continue;
+            if (e.rate < 0) invokes.Remove(e); else e.due += e.rate;
             Send(e.owner, e.method, null);
         }
     }
 
+    // Coroutines yield null (next frame) or WaitForSeconds.
     internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
     {
-        if (routine == null) return null;
-        if (!mb.gameObject.activeInHierarchy)
-        {
-            Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
-            return null;
-        }
-        Coroutine co = new Coroutine { owner = mb };
-        co.stack.Push(routine);
+        Coroutine co = new Coroutine { owner = mb, routine = routine };
         coroutines.Add(co);
         Step(co);
         return co;
@@ -318,36 +285,18 @@ public static class Engine
 
     static void Step(Coroutine co)
     {
-        co.waitFor = null; co.waitUntil = 0;
-        while (!co.done)
-        {
-            IEnumerator top = co.stack.Peek();
-            bool moved;
-            try { moved = top.MoveNext(); }
-            catch (Exception ex) { LogException(ex, co.owner.GetType().Name + " coroutine"); co.done = true; return; }
-            if (!moved)
-            {
-                co.stack.Pop();
-                if (co.stack.Count == 0) co.done = true;
-                continue;
-            }
-            object y = top.Current;
-            if (y is IEnumerator inner) { co.stack.Push(inner); continue; }
-            co.resumeFrame = Time.frameCount + 1;
-            if (y is WaitForSeconds w) co.waitUntil = Time.time + w.seconds;
-            else if (y is Coroutine c) co.waitFor = c;
-            return;
-        }
+        try { co.done = !co.routine.MoveNext(); }
+        catch (Exception ex) { LogException(ex, co.owner.GetType().Name + " coroutine"); co.done = true; }
+        co.resumeFrame = Time.frameCount + 1;
+        co.waitUntil = co.routine.Current is WaitForSeconds w ? Time.time + w.seconds : 0;
     }
 
     static void RunCoroutines()
     {
         foreach (Coroutine co in coroutines.ToArray())
         {
-            if (co.done) continue;
-            if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { co.done = true; continue; }
-            if (Time.frameCount < co.resumeFrame || Time.time + 1e-5f < co.waitUntil || (co.waitFor != null && !co.waitFor.done)) continue;
-            Step(co);
+            if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) co.done = true;
+            else if (!co.done && Time.frameCount >= co.resumeFrame && Time.time + 1e-5f >= co.waitUntil) Step(co);
         }
         coroutines.RemoveAll(c => c.done);
     }
@@ -365,7 +314,7 @@ public static class Engine
         {
             root = CloneObject(srcGo, map, pairs);
             root.name = srcGo.name + "(Clone)";
-            foreach (var (src, dst) in pairs) CopyFields(src, dst, map, 0);
+            foreach (var (src, dst) in pairs) CopyFields(src, dst, map);
             if (parent != null) root.transform.SetParent(parent, false);
             if (setPose) { root.transform.position = pos; root.transform.rotation = rot; }
         }
@@ -419,37 +368,32 @@ public static class Engine
         return fs;
     }
 
-    static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
+    static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
     {
-        foreach (FieldInfo f in SerializedFields(src.GetType())) f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
+        foreach (FieldInfo f in SerializedFields(src.GetType())) f.SetValue(dst, CopyValue(f.GetValue(src), map));
     }
 
-    static object CopyValue(object v, Dictionary<Object, Object> map, int depth)
+    // Unity's serializer copies arrays, lists and [Serializable] classes and structs; references to objects in the tree go to their clones.
+    static object CopyValue(object v, Dictionary<Object, Object> map)
     {
-        if (v == null || v is string) return v;
+        Type t = v?.GetType();
         if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;
-        Type t = v.GetType();
-        if (t.IsPrimitive || t.IsEnum || depth > 10) return v;
         if (v is Array a)
         {
             Array n = Array.CreateInstance(t.GetElementType(), a.Length);
-            for (int i = 0; i < a.Length; i++) n.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
+            for (int i = 0; i < a.Length; i++) n.SetValue(CopyValue(a.GetValue(i), map), i);
             return n;
         }
-        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+        if (v is IList l && t.IsGenericType)
         {
             IList n = (IList)Activator.CreateInstance(t);
-            foreach (object e in (IList)v) n.Add(CopyValue(e, map, depth + 1));
+            foreach (object e in l) n.Add(CopyValue(e, map));
             return n;
         }
-        if (t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace?.StartsWith("System") != true)
-        {
-            object n = t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
-                ? System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t) : Activator.CreateInstance(t, true);
-            CopyFields(v, n, map, depth + 1);
-            return n;
-        }
-        return v;
+        if (v == null || t.IsPrimitive || t.IsEnum || !t.IsDefined(typeof(SerializableAttribute), false) || t.Namespace?.StartsWith("System") == true) return v;
+        object copy = Activator.CreateInstance(t, true);
+        CopyFields(v, copy, map);
+        return copy;
     }
 
     internal static void FillEmptyCollections(object o)

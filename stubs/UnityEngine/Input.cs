@@ -45,21 +45,9 @@ namespace UnityEngine.InputSystem
     {
         readonly object value;
         public InputValue(object value) { this.value = value; }
-        public T Get<T>()
-        {
-            if (value is T t) return t;
-            if (value == null) return default;
-            if (typeof(T) == typeof(Vector2) && value is Vector3 v3) return (T)(object)(Vector2)v3;
-            return (T)Convert.ChangeType(value, typeof(T));
-        }
-        public bool isPressed => value switch
-        {
-            bool b => b,
-            Vector2 v => v != Vector2.zero,
-            Vector3 v => v != Vector3.zero,
-            IConvertible c => c.ToDouble(null) != 0,
-            _ => false
-        };
+        // The host passes a bool, a number or a Vector2.
+        public T Get<T>() => value is T t ? t : (T)Convert.ChangeType(value, typeof(T));
+        public bool isPressed => value is Vector2 v ? v != Vector2.zero : Convert.ToDouble(value) != 0;
     }
 
     public class PlayerInput : MonoBehaviour

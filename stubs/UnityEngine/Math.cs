@@ -42,11 +42,7 @@ public struct Vector3
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-    public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n)
-    {
-        float s = Dot(n, n);
-        return s < 1e-12f ? v : v - n * (Dot(v, n) / s);
-    }
+    public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n) => Dot(n, n) < 1e-12f ? v : v - n * (Dot(v, n) / Dot(n, n));
     public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
     public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -90,9 +86,9 @@ public struct Quaternion
 
     public static Quaternion AngleAxis(float angle, Vector3 axis)
     {
-        axis = axis.normalized;
-        float h = angle * Mathf.Deg2Rad * 0.5f, s = MathF.Sin(h);
-        return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(h));
+        float h = angle * Mathf.Deg2Rad * 0.5f;
+        Vector3 v = axis.normalized * MathF.Sin(h);
+        return new Quaternion(v.x, v.y, v.z, MathF.Cos(h));
     }
 
     // Unity order: Z, then X, then Y (q = Ry * Rx * Rz).
@@ -148,7 +144,6 @@ public static class Mathf
     public const float PI = MathF.PI;
     public const float Deg2Rad = MathF.PI / 180f;
     public const float Rad2Deg = 180f / MathF.PI;
-    public const float Infinity = float.PositiveInfinity;
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
     public static float Clamp01(float v) => Clamp(v, 0, 1);
@@ -212,20 +207,14 @@ public struct Keyframe
 public class AnimationCurve
 {
     public Keyframe[] keys;
-    public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
+    public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+    AnimationCurve() { }
+    // Linear between keys, clamped at both ends.
     public float Evaluate(float t)
     {
-        if (keys.Length == 0) return 0;
-        if (t <= keys[0].time) return keys[0].value;
-        for (int i = 1; i < keys.Length; i++)
-        {
-            if (t <= keys[i].time)
-            {
-                Keyframe a = keys[i - 1], b = keys[i];
-                float span = b.time - a.time;
-                return span <= 0 ? b.value : a.value + (b.value - a.value) * (t - a.time) / span;
-            }
-        }
-        return keys[keys.Length - 1].value;
+        int i = Array.FindIndex(keys, k => k.time >= t);
+        if (i <= 0) return i == 0 ? keys[0].value : keys[keys.Length - 1].value;
+        Keyframe a = keys[i - 1], b = keys[i];
+        return a.value + (b.value - a.value) * (t - a.time) / (b.time - a.time);
     }
 }

@@ -1,9 +1,7 @@
 // Stand-in for the Unity engine (which can't be had here): attributes, JSON, rendering, animation, constraints and scenes.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Text.Json;
-using System.Text.Json.Serialization.Metadata;
 
 namespace UnityEngine
 {
@@ -15,21 +13,10 @@ namespace UnityEngine
     public class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
     public class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
 
+    // Public fields, as Unity's (the saved classes have no properties).
     public static class JsonUtility
     {
-        static readonly JsonSerializerOptions options = Options();
-        static JsonSerializerOptions Options()
-        {
-            DefaultJsonTypeInfoResolver r = new DefaultJsonTypeInfoResolver();
-            r.Modifiers.Add(ti =>
-            {
-                if (ti.Kind != JsonTypeInfoKind.Object) return;
-                for (int i = ti.Properties.Count - 1; i >= 0; i--)
-                    if (ti.Properties[i].AttributeProvider is PropertyInfo
-                        || ti.Properties[i].AttributeProvider is FieldInfo f && f.IsDefined(typeof(NonSerializedAttribute), false)) ti.Properties.RemoveAt(i);
-            });
-            return new JsonSerializerOptions { IncludeFields = true, TypeInfoResolver = r };
-        }
+        static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
         public static string ToJson(object obj) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), options);
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
     }
@@ -39,8 +26,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        [SerializeField] bool m_Enabled = true;
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public bool enabled = true;
         public Material material;
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
     }
@@ -125,14 +111,9 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string sceneName)
         {
-            if (!scenes.TryGetValue(sceneName, out Action build))
-            {
-                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
-                return;
-            }
             Engine.DestroySceneObjects();
             active = new Scene { name = sceneName };
-            Engine.Build(build);
+            Engine.Build(scenes[sceneName]);
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }
         internal static void Clear() { sceneLoaded = null; active = default; }

@@ -9,10 +9,9 @@ public class Object
 {
     static int nextId;
     readonly int id = ++nextId;
-    string objName = "";
     internal bool destroyed, pendingDestroy;
 
-    public virtual string name { get => objName; set => objName = value; }
+    public virtual string name { get; set; } = "";
     public int GetInstanceID() => id;
 
     static bool IsNull(Object o) => (object)o == null || o.destroyed;
@@ -35,21 +34,16 @@ public class Object
     public static void Destroy(Object obj, float t = 0) => Engine.QueueDestroy(obj, t);
     public static void DontDestroyOnLoad(Object target)
     {
-        GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-        if (go != null) go.transform.root.gameObject.keepOnLoad = true;
+        GameObject go = target as GameObject ?? ((Component)target).gameObject;
+        go.transform.root.gameObject.keepOnLoad = true;
     }
 
     public static T FindObjectOfType<T>() where T : Object
     {
-        foreach (T t in Engine.Find(typeof(T))) return t;
+        foreach (T t in Engine.Find<T>()) return t;
         return null;
     }
-    public static T[] FindObjectsOfType<T>() where T : Object
-    {
-        List<T> list = new List<T>();
-        foreach (T t in Engine.Find(typeof(T))) list.Add(t);
-        return list.ToArray();
-    }
+    public static T[] FindObjectsOfType<T>() where T : Object => new List<T>(Engine.Find<T>()).ToArray();
 }
 
 public sealed class GameObject : Object
@@ -97,15 +91,8 @@ public sealed class GameObject : Object
     }
     public T GetComponentInChildren<T>(bool includeInactive = false)
     {
-        if (!includeInactive && !activeInHierarchy) return default;
-        T own = GetComponent<T>();
-        if (own != null) return own;
-        foreach (Transform c in tr.children)
-        {
-            T found = c.gameObject.GetComponentInChildren<T>(includeInactive);
-            if (found != null) return found;
-        }
-        return default;
+        T[] all = GetComponentsInChildren<T>(includeInactive);
+        return all.Length > 0 ? all[0] : default;
     }
     public T[] GetComponentsInChildren<T>(bool includeInactive = false)
     {
@@ -113,12 +100,8 @@ public sealed class GameObject : Object
         Collect(list, includeInactive);
         return list.ToArray();
     }
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-    {
-        List<Component> list = new List<Component>();
-        foreach (Component c in GetComponentsInChildren<Component>(includeInactive)) if (type.IsInstanceOfType(c)) list.Add(c);
-        return list.ToArray();
-    }
+    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
+        Array.FindAll(GetComponentsInChildren<Component>(includeInactive), type.IsInstanceOfType);
     void Collect<T>(List<T> list, bool includeInactive)
     {
         if (!includeInactive && !activeInHierarchy) return;
@@ -172,10 +155,9 @@ public class MonoBehaviour : Behaviour
 
 public class ScriptableObject : Object
 {
-    public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-    public static ScriptableObject CreateInstance(Type type)
+    public static T CreateInstance<T>() where T : ScriptableObject
     {
-        ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+        T so = (T)Activator.CreateInstance(typeof(T), true);
         Engine.FillEmptyCollections(so);
         Engine.assets.Add(so);
         Engine.Send(so, "Awake", null);
@@ -189,11 +171,10 @@ public class YieldInstruction { }
 public sealed class Coroutine : YieldInstruction
 {
     internal MonoBehaviour owner;
-    internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
+    internal IEnumerator routine;
     internal bool done;
-    internal float waitUntil;
     internal int resumeFrame;
-    internal Coroutine waitFor;
+    internal float waitUntil;
 }
 
 public sealed class WaitForSeconds : YieldInstruction

@@ -18,26 +18,23 @@ public struct LayerMask
     {
         int i = Array.IndexOf(names, layerName);
         if (i >= 0) return i;
-        if (next >= 32 || string.IsNullOrEmpty(layerName)) return -1;
         names[next] = layerName;
         return next++;
     }
     public static int GetMask(params string[] layerNames)
     {
         int m = 0;
-        foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
+        foreach (string n in layerNames) m |= 1 << NameToLayer(n);
         return m;
     }
 }
 
 public class Collider : Component
 {
-    [SerializeField] bool m_Enabled = true;
-    public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-    public bool isTrigger;
+    public bool enabled = true, isTrigger;
     public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
     public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-    internal bool Live => !destroyed && m_Enabled && gameObject.activeInHierarchy;
+    internal bool Live => !destroyed && enabled && gameObject.activeInHierarchy;
 }
 
 public class BoxCollider : Collider
@@ -134,25 +131,14 @@ public struct RaycastHit
 
 public static class Physics
 {
-    public const int DefaultRaycastLayers = ~4;
     public static Vector3 gravity = new Vector3(0, -9.81f, 0);
-    static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
-    static HashSet<(Collider, Collider)> triggers = new HashSet<(Collider, Collider)>();
+    // Colliding and trigger pairs touching since the last step.
+    static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-    internal static void Clear() { contacts.Clear(); triggers.Clear(); }
+    internal static void Clear() => touching.Clear();
 
-    static List<Collider> Live()
-    {
-        List<Collider> list = new List<Collider>();
-        foreach (Component c in Engine.components) if (c is Collider col && col.Live) list.Add(col);
-        return list;
-    }
-    internal static List<Collider> Solid(Func<Collider, bool> skip)
-    {
-        List<Collider> list = Live();
-        list.RemoveAll(c => c.isTrigger || skip(c));
-        return list;
-    }
+    static List<Collider> Live() => Engine.components.FindAll(c => c is Collider col && col.Live).ConvertAll(c => (Collider)c);
+    internal static List<Collider> Solid(Predicate<Collider> skip) => Live().FindAll(c => !c.isTrigger && !skip(c));
 
     static bool Accept(Collider c, int mask, QueryTriggerInteraction q) =>
         (mask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && q == QueryTriggerInteraction.Ignore);
@@ -160,8 +146,8 @@ public static class Physics
     static bool Overlap(Bounds a, Bounds b, float eps)
     {
         Vector3 amin = a.min, amax = a.max, bmin = b.min, bmax = b.max;
-        return amin.x < bmax.x - eps && amax.x > bmin.x + eps && amin.y < bmax.y - eps && amax.y > bmin.y + eps
-            && amin.z < bmax.z - eps && amax.z > bmin.z + eps;
+        for (int i = 0; i < 3; i++) if (!(amin[i] < bmax[i] - eps && amax[i] > bmin[i] + eps)) return false;
+        return true;
     }
 
     static Bounds Offset(Bounds b, Vector3 d) => new Bounds(b.center + d, b.size);
@@ -170,8 +156,7 @@ public static class Physics
     internal static Vector3 Sweep(Bounds box, Vector3 delta, List<Collider> others, out bool grounded, List<(Collider, int)> hits)
     {
         const float eps = 1e-4f;
-        Bounds[] ob = new Bounds[others.Count];
-        for (int i = 0; i < ob.Length; i++) ob[i] = others[i].bounds;
+        Bounds[] ob = others.ConvertAll(c => c.bounds).ToArray();
         Vector3 moved = Vector3.zero;
         grounded = false;
         foreach (int axis in new[] { 1, 0, 2 })
@@ -198,36 +183,31 @@ public static class Physics
         return moved;
     }
 
+    // Moves the non-kinematic rigidbodies (OnCollisionEnter when they hit a solid collider), then
+    // sends OnTriggerEnter/Exit for triggers that a rigidbody or a character controller overlaps.
     internal static void Step(float dt)
     {
+        HashSet<(Collider, Collider)> before = touching;
+        touching = new HashSet<(Collider, Collider)>();
         List<Collider> solid = Solid(c => false);
-        Dictionary<Collider, Rigidbody> bodyOf = new Dictionary<Collider, Rigidbody>();
-        foreach (Collider c in solid) bodyOf[c] = c.attachedRigidbody;
-        HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
+        Dictionary<Collider, Rigidbody> body = new Dictionary<Collider, Rigidbody>();
+        foreach (Collider c in solid) body[c] = c.attachedRigidbody;
         foreach (Component comp in Engine.components.ToArray())
         {
             if (!(comp is Rigidbody rb) || rb.isKinematic || rb.destroyed || !rb.gameObject.activeInHierarchy) continue;
             rb.velocity += gravity * dt;
-            List<Collider> own = solid.FindAll(c => bodyOf[c] == rb);
+            List<Collider> own = solid.FindAll(c => body[c] == rb);
             if (own.Count == 0) { rb.transform.position += rb.velocity * dt; continue; }
             Bounds box = own[0].bounds;
             foreach (Collider c in own) box.Encapsulate(c.bounds);
-            List<Collider> others = solid.FindAll(c => bodyOf[c] != rb);
             List<(Collider, int)> hits = new List<(Collider, int)>();
             Vector3 v = rb.velocity;
-            Vector3 moved = Sweep(box, v * dt, others, out bool grounded, hits);
-            rb.transform.position += moved;
+            rb.transform.position += Sweep(box, v * dt, solid.FindAll(c => body[c] != rb), out bool grounded, hits);
             foreach (var (other, axis) in hits)
             {
                 Vector3 nv = rb.velocity; nv[axis] = 0; rb.velocity = nv;
-                Rigidbody orb = other.attachedRigidbody;
-                Vector3 rel = v - (orb != null ? orb.velocity : Vector3.zero);
-                now.Add((own[0], other));
-                if (contacts.Contains((own[0], other))) continue;
-                SendAll(rb.gameObject, "OnCollisionEnter", new Collision { collider = other, relativeVelocity = rel });
-                Collision back = new Collision { collider = own[0], relativeVelocity = rel };
-                SendAll(other.gameObject, "OnCollisionEnter", back);
-                if (orb != null && orb.gameObject != other.gameObject) SendAll(orb.gameObject, "OnCollisionEnter", back);
+                Vector3 rel = v - (body[other] != null ? body[other].velocity : Vector3.zero);
+                Touch(before, own[0], other, "OnCollisionEnter", new Collision { collider = other, relativeVelocity = rel }, new Collision { collider = own[0], relativeVelocity = rel });
             }
             if (grounded)
             {
@@ -235,49 +215,36 @@ public static class Physics
                 rb.velocity = h.magnitude < 0.05f ? new Vector3(0, rb.velocity.y, 0) : new Vector3(h.x, rb.velocity.y, h.z);
             }
         }
-        contacts = now;
-        StepTriggers(Live());
-    }
-
-    static void StepTriggers(List<Collider> live)
-    {
-        if (!live.Exists(c => c.isTrigger)) { triggers.Clear(); return; }
-        Bounds[] bs = new Bounds[live.Count];
-        Rigidbody[] rbs = new Rigidbody[live.Count];
-        for (int i = 0; i < bs.Length; i++) { bs[i] = live[i].bounds; rbs[i] = live[i].attachedRigidbody; }
-        HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
+        List<Collider> live = Live();
+        Bounds[] bs = live.ConvertAll(c => c.bounds).ToArray();
+        Rigidbody[] rbs = live.ConvertAll(c => c.attachedRigidbody).ToArray();
         for (int i = 0; i < bs.Length; i++)
             for (int j = i + 1; j < bs.Length; j++)
             {
                 Collider a = live[i], b = live[j];
-                if (!a.isTrigger && !b.isTrigger || a.gameObject == b.gameObject) continue;
-                if (rbs[i] != null && rbs[i] == rbs[j]) continue;
-                if (rbs[i] == null && rbs[j] == null && !(a is CharacterController) && !(b is CharacterController)) continue;
-                if (!Overlap(bs[i], bs[j], 0)) continue;
-                var key = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
-                now.Add(key);
-                if (!triggers.Contains(key)) TriggerPair(key.Item1, key.Item2, "OnTriggerEnter");
+                if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && (rbs[i] == null || rbs[i] != rbs[j])
+                    && (rbs[i] != null || rbs[j] != null || a is CharacterController || b is CharacterController) && Overlap(bs[i], bs[j], 0))
+                    Touch(before, a, b, "OnTriggerEnter", b, a);
             }
-        foreach (var key in triggers)
-            if (!now.Contains(key) && key.Item1.Live && key.Item2.Live) TriggerPair(key.Item1, key.Item2, "OnTriggerExit");
-        triggers = now;
+        foreach (var (a, b) in before)
+            if (!touching.Contains((a, b)) && (a.isTrigger || b.isTrigger) && a.Live && b.Live) { SendTo(a, "OnTriggerExit", b); SendTo(b, "OnTriggerExit", a); }
     }
 
-    static void TriggerPair(Collider a, Collider b, string m)
+    // A pair that was not touching before the step sends the message to both sides.
+    static void Touch(HashSet<(Collider, Collider)> before, Collider a, Collider b, string m, object toA, object toB)
     {
-        SendAll(a.gameObject, m, b);
-        Rigidbody ra = a.attachedRigidbody;
-        if (ra != null && ra.gameObject != a.gameObject) SendAll(ra.gameObject, m, b);
-        SendAll(b.gameObject, m, a);
-        Rigidbody rb = b.attachedRigidbody;
-        if (rb != null && rb.gameObject != b.gameObject) SendAll(rb.gameObject, m, a);
+        if (!touching.Add((a, b)) || before.Contains((a, b))) return;
+        SendTo(a, m, toA);
+        SendTo(b, m, toB);
     }
 
-    static void SendAll(GameObject go, string m, object arg)
+    // To the scripts on the collider's object and on its rigidbody's object.
+    static void SendTo(Collider c, string m, object arg)
     {
-        if (go.destroyed) return;
-        foreach (Component c in go.components.ToArray())
-            if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) Engine.Send(mb, m, arg);
+        List<Component> targets = new List<Component>(c.gameObject.components);
+        Rigidbody r = c.attachedRigidbody;
+        if (r != null && r.gameObject != c.gameObject) targets.AddRange(r.gameObject.components);
+        foreach (Component t in targets) if (t is MonoBehaviour mb && mb.awoken && !mb.destroyed) Engine.Send(mb, m, arg);
     }
 
     static bool RayBox(Vector3 o, Vector3 d, Bounds b, out float t, out Vector3 n)
@@ -329,16 +296,13 @@ public static class Physics
         return found;
     }
 
-    public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+    public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
         Cast(ray, 0, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
-
-    public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
+    public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask,
         QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
         Cast(ray, radius, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
-    public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+    public static bool CheckSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
         Live().Exists(c => Accept(c, layerMask, queryTriggerInteraction) && (Closest(c.bounds, position) - position).sqrMagnitude <= radius * radius);
 }

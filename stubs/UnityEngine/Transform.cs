@@ -65,7 +65,6 @@ public class Transform : Component
         return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
     }
 
-
     public void LookAt(Vector3 worldPosition)
     {
         Vector3 d = worldPosition - position;
@@ -73,18 +72,8 @@ public class Transform : Component
     }
     public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
 
-    public Transform Find(string n)
-    {
-        Transform t = this;
-        foreach (string part in n.Split('/'))
-        {
-            Transform next = null;
-            foreach (Transform c in t.children) if (c.gameObject.name == part) { next = c; break; }
-            if (next == null) return null;
-            t = next;
-        }
-        return t;
-    }
+    // A direct child by name (the scripts use no paths).
+    public Transform Find(string n) => children.Find(c => c.gameObject.name == n);
 }
 
 public class RectTransform : Transform { }

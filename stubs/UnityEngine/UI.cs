@@ -8,25 +8,21 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
+    // Runtime listeners (readonly): like Unity's, Instantiate does not copy them.
     [Serializable]
-    public abstract class UnityEventBase
+    public class UnityEvent
     {
-        // Runtime listeners: like Unity's, Instantiate does not copy them.
-        internal List<Delegate> calls = new List<Delegate>();
-    }
-
-    [Serializable]
-    public class UnityEvent : UnityEventBase
-    {
+        readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void Invoke() { foreach (Delegate d in calls.ToArray()) ((UnityAction)d)(); }
+        public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
     }
 
     [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0>
     {
+        readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void Invoke(T0 arg0) { foreach (Delegate d in calls.ToArray()) ((UnityAction<T0>)d)(arg0); }
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }
     }
 }
 

@@ -2,16 +2,11 @@
 using System;
 using UnityEngine;
 
-namespace AK.Wwise
-{
-    [Serializable]
-    public class Event
-    {
-        public string Name;
+namespace AK.Wwise;
 
-        public void Post(GameObject gameObject)
-        {
-            Console.WriteLine("[Wwise] " + Name + " on " + (gameObject != null ? gameObject.name : "null"));
-        }
-    }
+[Serializable]
+public class Event
+{
+    public string Name;
+    public void Post(GameObject gameObject) => Console.WriteLine("[Wwise] " + Name + " on " + gameObject.name);
 }
