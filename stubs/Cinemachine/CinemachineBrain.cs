@@ -8,22 +8,18 @@ public class CinemachineBrain : MonoBehaviour
 {
     void LateUpdate()
     {
-        CinemachineVirtualCamera live = null;
-        foreach (CinemachineVirtualCamera vcam in FindObjectsOfType<CinemachineVirtualCamera>())
-            if (vcam.isActiveAndEnabled)
-                live = vcam;
+        CinemachineVirtualCamera live = System.Array.FindLast(FindObjectsOfType<CinemachineVirtualCamera>(), vcam => vcam.enabled);
         if (live == null)
             return;
 
-        Transform vcamTransform = live.transform;
         if (live.LookAt != null)
         {
             CinemachineComposer composer = live.GetCinemachineComponent<CinemachineComposer>();
             Vector3 offset = composer != null ? composer.m_TrackedObjectOffset : Vector3.zero;
-            vcamTransform.LookAt(live.LookAt.position + live.LookAt.rotation * offset);
+            live.transform.LookAt(live.LookAt.position + live.LookAt.rotation * offset);
         }
-        transform.position = vcamTransform.position;
-        transform.rotation = vcamTransform.rotation;
+        transform.position = live.transform.position;
+        transform.rotation = live.transform.rotation;
         GetComponent<Camera>().fieldOfView = live.m_Lens.FieldOfView;
     }
 }

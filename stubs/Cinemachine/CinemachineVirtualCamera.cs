@@ -14,7 +14,7 @@ public struct LensSettings
 public class CinemachineComposer : MonoBehaviour
 {
     // Added to the LookAt target's position, in the target's local frame.
-    public Vector3 m_TrackedObjectOffset = Vector3.zero;
+    public Vector3 m_TrackedObjectOffset;
 }
 
 public class CinemachineVirtualCamera : MonoBehaviour

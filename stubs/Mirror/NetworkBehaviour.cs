@@ -8,9 +8,9 @@ public class NetworkBehaviour : MonoBehaviour
 {
     public bool isServer => NetworkServer.active;
     public bool isClient => NetworkClient.active;
-    public bool isLocalPlayer => netIdentity != null && netIdentity.isLocalPlayer;
-    public bool hasAuthority => netIdentity != null && netIdentity.hasAuthority;
-    public NetworkConnectionToClient connectionToClient => netIdentity != null ? netIdentity.connectionToClient : null;
+    public bool isLocalPlayer => netIdentity?.isLocalPlayer == true;
+    public bool hasAuthority => netIdentity?.hasAuthority == true;
+    public NetworkConnectionToClient connectionToClient => netIdentity?.connectionToClient;
 
     // The NetworkIdentity on this object or the nearest parent.
     public NetworkIdentity netIdentity => GetComponentInParent<NetworkIdentity>();

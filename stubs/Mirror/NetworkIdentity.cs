@@ -11,9 +11,9 @@ public class NetworkIdentity : MonoBehaviour
     internal bool spawned;
 
     // Given on spawn, or on first access for objects never spawned.
-    public uint netId => id != 0 ? id : (id = NetworkServer.NextNetId());
+    public uint netId => id != 0 ? id : (id = ++NetworkServer.nextNetId);
     public NetworkConnectionToClient connectionToClient { get; internal set; }
-    public bool isLocalPlayer => NetworkClient.connection != null && NetworkClient.connection.identity == this;
+    public bool isLocalPlayer => NetworkClient.localPlayer == this;
     public bool hasAuthority => connectionToClient != null && connectionToClient == NetworkServer.localConnection;
 
     // Replaces any owner; an object never spawned counts as spawned from here on.

@@ -11,7 +11,7 @@ public class NetworkManager : MonoBehaviour
     public static NetworkManager singleton { get; internal set; }
 
     public GameObject playerPrefab;
-    public List<GameObject> spawnPrefabs = new List<GameObject>();
+    public List<GameObject> spawnPrefabs = new();
 
     public virtual void Awake()
     {

@@ -8,11 +8,11 @@ namespace Mirror;
 
 public static class NetworkServer
 {
-    static uint nextNetId;
+    internal static uint nextNetId;
 
     public static bool active { get; private set; }
     public static NetworkConnectionToClient localConnection { get; private set; }
-    public static readonly Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
+    public static readonly Dictionary<int, NetworkConnectionToClient> connections = new();
 
     // Starts afresh with the local connection; scene objects spawn on every scene load.
     internal static void StartHost()
@@ -25,21 +25,12 @@ public static class NetworkServer
         NetworkClient.connection = localConnection = AddConnection();
     }
 
-    internal static NetworkConnectionToClient AddConnection()
-    {
-        NetworkConnectionToClient conn = new NetworkConnectionToClient(connections.Count);
-        connections.Add(conn.connectionId, conn);
-        return conn;
-    }
-
-    internal static uint NextNetId() => ++nextNetId;
+    internal static NetworkConnectionToClient AddConnection() =>
+        connections[connections.Count] = new NetworkConnectionToClient(connections.Count);
 
     // Spawns the live objects with a NetworkIdentity that are not spawned yet.
-    internal static void SpawnObjects(Scene scene = default, LoadSceneMode mode = default)
-    {
-        foreach (NetworkIdentity identity in Object.FindObjectsOfType<NetworkIdentity>())
-            SpawnIdentity(identity);
-    }
+    internal static void SpawnObjects(Scene scene = default, LoadSceneMode mode = default) =>
+        System.Array.ForEach(Object.FindObjectsOfType<NetworkIdentity>(), SpawnIdentity);
 
     public static void Spawn(GameObject obj, NetworkConnection ownerConnection = null)
     {

@@ -17,7 +17,7 @@ public class TMP_Text : Graphic
         set
         {
             if (m_text != value && isActiveAndEnabled)
-                Console.WriteLine("[" + gameObject.name + "] " + value);
+                Console.WriteLine($"[{gameObject.name}] {value}");
             m_text = value;
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (which can't be had here): camera, screen, cursor, application, time and debug output.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine;
 
@@ -8,7 +9,7 @@ public class Camera : Behaviour
 {
     public float fieldOfView = 60f, nearClipPlane = 0.3f;
 
-    public static Camera main => Engine.components.Find(c => c is Camera cam && !cam.destroyed && cam.isActiveAndEnabled && cam.gameObject.tag == "MainCamera") as Camera;
+    public static Camera main => Engine.Find<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
 
     float TanHalf => MathF.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
     static float Aspect => (float)Screen.width / Screen.height;
@@ -21,12 +22,14 @@ public class Camera : Behaviour
 
     public Ray ScreenPointToRay(Vector3 p)
     {
-        Vector3 d = transform.rotation * new Vector3((p.x / Screen.width * 2 - 1) * TanHalf * Aspect, (p.y / Screen.height * 2 - 1) * TanHalf, 1);
+        Vector3 d = transform.rotation * View(p.x / Screen.width, p.y / Screen.height);
         return new Ray(transform.position + d * nearClipPlane, d);
     }
 
-    public Vector3 ViewportToWorldPoint(Vector3 v) =>
-        transform.position + transform.rotation * new Vector3((v.x * 2 - 1) * TanHalf * Aspect * v.z, (v.y * 2 - 1) * TanHalf * v.z, v.z);
+    public Vector3 ViewportToWorldPoint(Vector3 v) => transform.position + transform.rotation * (View(v.x, v.y) * v.z);
+
+    // In camera space, at depth 1.
+    Vector3 View(float x, float y) => new Vector3((x * 2 - 1) * TanHalf * Aspect, (y * 2 - 1) * TanHalf, 1);
 }
 
 public struct Resolution
@@ -34,7 +37,7 @@ public struct Resolution
     public int refreshRate;
 }
 
-public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+public enum FullScreenMode { Windowed }
 
 public static class Screen
 {
@@ -43,7 +46,7 @@ public static class Screen
     public static Resolution currentResolution => new Resolution { refreshRate = 60 };
 }
 
-public enum CursorLockMode { None, Locked, Confined }
+public enum CursorLockMode { None, Locked }
 
 public static class Cursor
 {
@@ -66,7 +69,7 @@ public static class Time
 
 public static class Debug
 {
-    static string Text(object m) => m == null ? "Null" : m.ToString();
+    static string Text(object m) => m?.ToString() ?? "Null";
     public static void Log(object message) => Console.Out.WriteLine(Text(message));
     public static void LogWarning(object message) => Console.Out.WriteLine(Text(message));
     public static void LogError(object message) => Console.Out.WriteLine("ERROR: " + Text(message));

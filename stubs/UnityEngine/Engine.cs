@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine.Animations;
 
@@ -11,15 +12,16 @@ public static class Engine
 {
     const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-    public static readonly List<GameObject> Objects = new List<GameObject>();
-    internal static readonly List<Component> components = new List<Component>();
-    internal static readonly List<Object> assets = new List<Object>();
-    internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
-    internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-    static readonly List<(Object obj, float due)> toDestroy = new List<(Object, float)>();
-    static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
-    static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
+    internal static readonly List<Component> components = new();
+    internal static readonly List<Object> assets = new();
+    internal static readonly List<InvokeEntry> invokes = new();
+    internal static readonly List<Coroutine> coroutines = new();
+    static readonly List<(Object obj, float due)> toDestroy = new();
+    static readonly Dictionary<(Type, string), MethodInfo> methodCache = new();
     static int deferDepth;
+
+    // Every game object (through its Transform), in creation order.
+    public static GameObject[] Objects => components.OfType<Transform>().Select(t => t.gameObject).ToArray();
 
     internal class InvokeEntry { public MonoBehaviour owner; public string method; public float due, rate; }
 
@@ -27,25 +29,23 @@ public static class Engine
     public static void RunFrame(float deltaTime)
     {
         Time.frameCount++;
-        Time.deltaTime = deltaTime;
-        Time.fixedDeltaTime = deltaTime;
+        Time.deltaTime = Time.fixedDeltaTime = deltaTime;
         Time.time += deltaTime;
-        RunStarts();
+        Broadcast("Start");
         Broadcast("FixedUpdate");
         Physics.Step(deltaTime);
-        RunStarts();
+        Broadcast("Start");
         Broadcast("Update");
         RunInvokes();
         RunCoroutines();
-        foreach (Component c in components.ToArray())
-            if (c is Animator a && !a.destroyed && a.isActiveAndEnabled)
+        foreach (Animator a in Find<Animator>())
+            if (a.enabled)
             {
                 a.ResetIK();
                 foreach (MonoBehaviour mb in a.gameObject.GetComponents<MonoBehaviour>()) if (mb.started && mb.isActiveAndEnabled) Send(mb, "OnAnimatorIK", 0);
             }
         Broadcast("LateUpdate");
-        foreach (Component c in components.ToArray())
-            if (c is ParentConstraint pc && !pc.destroyed && !pc.pendingDestroy && pc.isActiveAndEnabled) pc.Apply();
+        foreach (ParentConstraint pc in Find<ParentConstraint>()) if (pc.enabled && !pc.pendingDestroy) pc.Apply();
         RunDestroys();
         Input.EndFrame();
     }
@@ -56,47 +56,38 @@ public static class Engine
         try { build(); }
         finally
         {
-            deferDepth--;
-            if (deferDepth == 0) foreach (GameObject go in Objects.ToArray()) Refresh(go, false);
+            if (--deferDepth == 0) foreach (GameObject go in Objects) Refresh(go, false);
         }
     }
 
     public static void SendFocus(bool focus)
     {
-        foreach (Component c in components.ToArray())
-            if (c is MonoBehaviour mb && !mb.destroyed && mb.awoken && mb.isActiveAndEnabled) Send(mb, "OnApplicationFocus", focus);
+        foreach (MonoBehaviour mb in Find<MonoBehaviour>()) if (mb.awoken && mb.enabled) Send(mb, "OnApplicationFocus", focus);
     }
 
     public static void Reset()
     {
-        Objects.ForEach(o => o.destroyed = true);
-        components.ForEach(c => c.destroyed = true);
-        assets.ForEach(a => a.destroyed = true);
-        Objects.Clear(); components.Clear(); assets.Clear();
+        foreach (Object o in Objects.Concat<Object>(components).Concat(assets)) o.destroyed = true;
+        components.Clear(); assets.Clear();
         invokes.Clear(); coroutines.Clear(); toDestroy.Clear();
         deferDepth = 0;
-        Time.time = 0; Time.deltaTime = 0; Time.fixedDeltaTime = 0.02f; Time.frameCount = 0;
+        Time.time = Time.deltaTime = 0; Time.fixedDeltaTime = 0.02f; Time.frameCount = 0;
         Input.Clear();
         Cursor.lockState = CursorLockMode.None;
         Physics.Clear();
-        UnityEngine.SceneManagement.SceneManager.Clear();
-        UnityEngine.EventSystems.EventSystem.current = null;
+        SceneManagement.SceneManager.Clear();
+        EventSystems.EventSystem.current = null;
     }
 
-    static void RunStarts()
-    {
-        foreach (Component c in components.ToArray())
-            if (c is MonoBehaviour mb && !mb.started && mb.awoken && !mb.destroyed && mb.enableSent)
-            {
-                mb.started = true;
-                Send(mb, "Start", null);
-            }
-    }
-
+    // Start goes to the enabled behaviours not started yet, other messages to the started ones.
     static void Broadcast(string m)
     {
-        foreach (Component c in components.ToArray())
-            if (c is MonoBehaviour mb && mb.started && !mb.destroyed && mb.enableSent) Send(mb, m, null);
+        foreach (MonoBehaviour mb in components.OfType<MonoBehaviour>().ToArray())
+            if (mb.started != (m == "Start") && !mb.destroyed && mb.enableSent)
+            {
+                mb.started = true;
+                Send(mb, m, null);
+            }
     }
 
     // ---- messages ----
@@ -108,7 +99,7 @@ public static class Engine
         return methodCache[(t, name)] = found;
     }
 
-    // Calls the message method of that name (found by reflection, private too) if the target has one.
+    // Calls the target's message method of that name (private too), if it has one.
     internal static void Send(Object target, string name, object arg)
     {
         MethodInfo mi = FindMethod(target.GetType(), name);
@@ -118,41 +109,44 @@ public static class Engine
 
     // Like Unity, an exception in a script is logged and the frame goes on.
     static void LogException(Exception ex, string where) =>
-        Debug.LogError(ex.GetType().Name + ": " + ex.Message + " (in " + where + ", thrown at " + ex.TargetSite?.DeclaringType?.Name + "." + ex.TargetSite?.Name + ")");
+        Debug.LogError($"{ex.GetType().Name}: {ex.Message} (in {where}, thrown at {ex.TargetSite?.DeclaringType?.Name}.{ex.TargetSite?.Name})");
 
     // ---- lifecycle ----
-    internal static void Register(GameObject go, Transform t) { Objects.Add(go); components.Add(t); }
-
     internal static Component AddComponent(GameObject go, Type type)
     {
-        if (type == typeof(RectTransform) || type == typeof(Transform))
+        if (typeof(Transform).IsAssignableFrom(type))
         {
-            if (type == typeof(RectTransform) && !(go.transform is RectTransform)) SwapToRect(go);
+            if (!type.IsInstanceOfType(go.transform)) SwapToRect(go);
             return go.transform;
         }
+        Component c = NewComponent(go, type);
+        FillEmptyCollections(c);
+        Activate(c);
+        return c;
+    }
+
+    static Component NewComponent(GameObject go, Type type)
+    {
         Component c = (Component)Activator.CreateInstance(type, true);
         c.gameObject = go;
-        FillEmptyCollections(c);
         go.components.Add(c);
         components.Add(c);
-        Activate(c);
         return c;
     }
 
     static void SwapToRect(GameObject go)
     {
         Transform old = go.transform;
-        RectTransform r = new RectTransform { gameObject = go, localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
-        r.parentField = old.parentField;
-        if (old.parentField != null) old.parentField.children[old.parentField.children.IndexOf(old)] = r;
-        r.children = old.children;
-        foreach (Transform c in r.children) c.parentField = r;
+        RectTransform r = new RectTransform { gameObject = go, parentField = old.parentField, children = old.children };
+        CopyFields(old, r, null);
+        old.parentField?.children[old.parentField.children.IndexOf(old)] = r;
+        r.children.ForEach(c => c.parentField = r);
         old.destroyed = true;
         components[components.IndexOf(old)] = r;
         go.SwapTransform(r);
     }
 
-    // Runs Awake/OnEnable (or OnDisable) on the components of go (and its children) as its activity requires.
+    // Runs Awake, OnEnable or OnDisable on go's components (and its children's) as needed.
     internal static void Refresh(GameObject go, bool recursive)
     {
         if (deferDepth > 0 || go.destroyed) return;
@@ -160,53 +154,36 @@ public static class Engine
         if (recursive) foreach (Transform t in go.transform.children.ToArray()) Refresh(t.gameObject, true);
     }
 
-    static void Activate(Component c)
+    internal static void Activate(Component c)
     {
         if (deferDepth > 0 || c.destroyed || c.pendingDestroy && c.awoken) return;
-        if (c.gameObject.activeInHierarchy)
+        if (!c.awoken && c.gameObject.activeInHierarchy)
         {
-            if (!c.awoken)
-            {
-                c.awoken = true;
-                Send(c, "Awake", null);
-            }
-            if (c is Behaviour b && b.enabled && !b.enableSent && !b.destroyed && b.gameObject.activeInHierarchy)
-            {
-                b.enableSent = true;
-                Send(b, "OnEnable", null);
-            }
+            c.awoken = true;
+            Send(c, "Awake", null);
         }
-        else if (c is Behaviour b && b.enableSent)
-        {
-            foreach (Coroutine co in coroutines) if (co.owner == b) co.done = true;
-            Disable(b);
-        }
+        if (c is Behaviour b && !b.destroyed) SetEnabled(b, b.enabled && b.gameObject.activeInHierarchy);
     }
 
-    static void Disable(Component c)
+    // Sends OnEnable/OnDisable when the state changes; an inactive object's coroutines stop.
+    static void SetEnabled(Component c, bool on)
     {
-        if (!(c is Behaviour b) || !b.enableSent) return;
-        b.enableSent = false;
-        Send(b, "OnDisable", null);
+        if (!(c is Behaviour b) || b.enableSent == on) return;
+        if (!b.gameObject.activeInHierarchy) foreach (Coroutine co in coroutines) if (co.owner == b) co.done = true;
+        b.enableSent = on;
+        Send(b, on ? "OnEnable" : "OnDisable", null);
     }
 
-    internal static void UpdateEnabled(Behaviour b)
-    {
-        if (deferDepth > 0 || !b.awoken || b.destroyed) return;
-        if (b.enabled) Activate(b); else Disable(b);
-    }
+    // Live objects of type T: active game objects, their components, and assets.
+    internal static IEnumerable<T> Find<T>() where T : Object =>
+        Objects.Concat<Object>(components).Concat(assets).OfType<T>().ToArray().Where(o => !o.destroyed && Owner(o)?.activeInHierarchy != false);
 
-    internal static IEnumerable<T> Find<T>()
-    {
-        foreach (GameObject go in Objects.ToArray()) if (go is T t && !go.destroyed && go.activeInHierarchy) yield return t;
-        foreach (Component c in components.ToArray()) if (c is T t && !c.destroyed && c.gameObject.activeInHierarchy) yield return t;
-        foreach (Object a in assets.ToArray()) if (a is T t && !a.destroyed) yield return t;
-    }
+    internal static GameObject Owner(Object o) => o as GameObject ?? (o as Component)?.gameObject;
 
     // ---- destruction ----
     internal static void QueueDestroy(Object obj, float delay)
     {
-        if ((object)obj == null || obj.destroyed) return;
+        if (obj == null) return;
         toDestroy.Add((obj, Time.time + delay));
         if (delay <= 0) obj.pendingDestroy = true;
     }
@@ -225,35 +202,22 @@ public static class Engine
     internal static void DestroyNow(Object obj)
     {
         if (obj.destroyed) return;
-        if (obj is GameObject go)
+        GameObject go = obj as GameObject;
+        Component[] all = go?.GetComponentsInChildren<Component>(true) ?? (obj is Component one ? new[] { one } : new Component[0]);
+        foreach (Component c in all) SetEnabled(c, false);
+        foreach (Component c in all) if (c.awoken) Send(c, "OnDestroy", null);
+        if (obj is Component comp) comp.gameObject.components.Remove(comp);
+        else if (go != null)
         {
-            Component[] all = go.GetComponentsInChildren<Component>(true);
-            foreach (Component c in all) Disable(c);
-            foreach (Component c in all) if (c.awoken) Send(c, "OnDestroy", null);
             go.transform.parentField?.children.Remove(go.transform);
             go.transform.parentField = null;
-            MarkDestroyed(go);
+            foreach (Component c in go.GetComponentsInChildren<Component>(true)) c.destroyed = c.gameObject.destroyed = true;
         }
-        else if (obj is Component c)
-        {
-            Disable(c);
-            if (c.awoken) Send(c, "OnDestroy", null);
-            c.gameObject.components.Remove(c);
-            c.destroyed = true;
-        }
-        else obj.destroyed = true;
-    }
-
-    static void MarkDestroyed(GameObject go)
-    {
-        go.destroyed = true;
-        foreach (Component c in go.components) c.destroyed = true;
-        foreach (Transform t in go.transform.children) MarkDestroyed(t.gameObject);
+        obj.destroyed = true;
     }
 
     internal static void Compact()
     {
-        Objects.RemoveAll(o => o.destroyed);
         components.RemoveAll(c => c.destroyed);
         assets.RemoveAll(a => a.destroyed);
         coroutines.RemoveAll(c => c.done || c.owner.destroyed);
@@ -302,70 +266,49 @@ public static class Engine
     }
 
     // ---- cloning ----
-    internal static Object Clone(Object original, Transform parent, bool setPose, Vector3 pos, Quaternion rot)
+    internal static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion rot)
     {
-        if ((object)original == null || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
-        GameObject srcGo = original as GameObject ?? ((Component)original).gameObject;
-        Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-        List<(Component, Component)> pairs = new List<(Component, Component)>();
-        deferDepth++;
-        GameObject root;
-        try
+        if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+        GameObject srcGo = Owner(original);
+        Dictionary<Object, Object> map = new();
+        GameObject root = null;
+        Build(() =>
         {
-            root = CloneObject(srcGo, map, pairs);
+            root = CloneObject(srcGo, map);
             root.name = srcGo.name + "(Clone)";
-            foreach (var (src, dst) in pairs) CopyFields(src, dst, map);
+            // Also layer, tag and local pose (public fields).
+            foreach (var (src, dst) in map) CopyFields(src, dst, map);
             if (parent != null) root.transform.SetParent(parent, false);
-            if (setPose) { root.transform.position = pos; root.transform.rotation = rot; }
-        }
-        finally { deferDepth--; }
-        Refresh(root, true);
+            if (pos != null) { root.transform.position = pos.Value; root.transform.rotation = rot; }
+        });
         return original is GameObject ? root : map[original];
     }
 
-    static GameObject CloneObject(GameObject src, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
+    static GameObject CloneObject(GameObject src, Dictionary<Object, Object> map)
     {
-        GameObject go = new GameObject(src.name, src.transform is RectTransform)
+        GameObject go = new GameObject(src.name, src.transform is RectTransform) { activeSelf = src.activeSelf };
+        map[src] = go;
+        map[src.transform] = go.transform;
+        foreach (Component c in src.components) if (!(c is Transform)) map[c] = NewComponent(go, c.GetType());
+        foreach (Transform child in src.transform.children)
         {
-            layer = src.layer, tag = src.tag, activeSelfField = src.activeSelf
-        };
-        Transform st = src.transform, dt = go.transform;
-        dt.localPosition = st.localPosition; dt.localRotation = st.localRotation; dt.localScale = st.localScale;
-        map[src] = go; map[st] = dt;
-        foreach (Component c in src.components)
-        {
-            if (c is Transform) continue;
-            Component n = (Component)Activator.CreateInstance(c.GetType(), true);
-            n.gameObject = go;
-            go.components.Add(n);
-            components.Add(n);
-            map[c] = n;
-            pairs.Add((c, n));
-        }
-        foreach (Transform child in st.children)
-        {
-            GameObject cc = CloneObject(child.gameObject, map, pairs);
-            cc.transform.parentField = dt;
-            dt.children.Add(cc.transform);
+            Transform t = CloneObject(child.gameObject, map).transform;
+            t.parentField = go.transform;
+            go.transform.children.Add(t);
         }
         return go;
     }
 
-    static FieldInfo[] SerializedFields(Type t)
+    static IEnumerable<FieldInfo> SerializedFields(Type t)
     {
-        if (fieldCache.TryGetValue(t, out FieldInfo[] fs)) return fs;
-        List<FieldInfo> list = new List<FieldInfo>();
         for (Type b = t; b != null && b != typeof(Object) && b != typeof(object); b = b.BaseType)
             foreach (FieldInfo f in b.GetFields(All))
             {
                 Type ft = f.FieldType;
                 if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(ft)) continue;
                 if (ft.IsGenericType && ft.Namespace == "System.Collections.Generic" && ft.GetGenericTypeDefinition() != typeof(List<>)) continue;
-                if (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) list.Add(f);
+                if (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) yield return f;
             }
-        fs = list.ToArray();
-        fieldCache[t] = fs;
-        return fs;
     }
 
     static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
@@ -378,17 +321,11 @@ public static class Engine
     {
         Type t = v?.GetType();
         if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;
-        if (v is Array a)
+        if (v is IList l && (t.IsArray || t.IsGenericType))
         {
-            Array n = Array.CreateInstance(t.GetElementType(), a.Length);
-            for (int i = 0; i < a.Length; i++) n.SetValue(CopyValue(a.GetValue(i), map), i);
-            return n;
-        }
-        if (v is IList l && t.IsGenericType)
-        {
-            IList n = (IList)Activator.CreateInstance(t);
-            foreach (object e in l) n.Add(CopyValue(e, map));
-            return n;
+            Array n = Array.CreateInstance(t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0], l.Count);
+            for (int i = 0; i < l.Count; i++) n.SetValue(CopyValue(l[i], map), i);
+            return t.IsArray ? n : Activator.CreateInstance(t, n);
         }
         if (v == null || t.IsPrimitive || t.IsEnum || !t.IsDefined(typeof(SerializableAttribute), false) || t.Namespace?.StartsWith("System") == true) return v;
         object copy = Activator.CreateInstance(t, true);
@@ -410,7 +347,7 @@ public static class Engine
     // ---- scenes ----
     internal static void DestroySceneObjects()
     {
-        foreach (GameObject go in Objects.ToArray())
+        foreach (GameObject go in Objects)
             if (!go.destroyed && go.transform.parentField == null && !go.keepOnLoad) DestroyNow(go);
         Compact();
     }

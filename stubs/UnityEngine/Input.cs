@@ -8,13 +8,12 @@ namespace UnityEngine
     {
         None = 0,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
-        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
+        RightShift = 303, LeftShift = 304, LeftControl = 306, Mouse0 = 323
     }
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new(), down = new(), up = new();
         static Vector3? mouse;
 
         public static void SetKey(KeyCode key, bool isHeld)
@@ -23,7 +22,7 @@ namespace UnityEngine
             if (isHeld) { held.Add(key); down.Add(key); } else { held.Remove(key); up.Add(key); }
         }
         public static void SetMouseButton(int button, bool isHeld) => SetKey(KeyCode.Mouse0 + button, isHeld);
-        public static void SetMousePosition(Vector3 position) { mouse = position; }
+        public static void SetMousePosition(Vector3 position) => mouse = position;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
@@ -41,11 +40,9 @@ namespace UnityEngine
 
 namespace UnityEngine.InputSystem
 {
-    public class InputValue
+    // The host passes a bool, a number or a Vector2.
+    public class InputValue(object value)
     {
-        readonly object value;
-        public InputValue(object value) { this.value = value; }
-        // The host passes a bool, a number or a Vector2.
         public T Get<T>() => value is T t ? t : (T)Convert.ChangeType(value, typeof(T));
         public bool isPressed => value is Vector2 v ? v != Vector2.zero : Convert.ToDouble(value) != 0;
     }

@@ -1,15 +1,13 @@
 // Stand-in for the Unity engine (which can't be had here): vectors, quaternions and other math types.
 using System;
-using System.Globalization;
 
 namespace UnityEngine;
 
-public struct Vector2
+public struct Vector2(float x, float y)
 {
-    public float x, y;
-    public Vector2(float x, float y) { this.x = x; this.y = y; }
+    public float x = x, y = y;
     public static Vector2 zero => new Vector2(0, 0);
-    public float magnitude => MathF.Sqrt(x * x + y * y);
+    public float magnitude => MathF.Sqrt(sqrMagnitude);
     public float sqrMagnitude => x * x + y * y;
     public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -19,14 +17,13 @@ public struct Vector2
     public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
     public override bool Equals(object o) => o is Vector2 v && x == v.x && y == v.y;
     public override int GetHashCode() => HashCode.Combine(x, y);
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
+    public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2})");
 }
 
-public struct Vector3
+public struct Vector3(float x, float y, float z)
 {
-    public float x, y, z;
-    public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-    public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
+    public float x = x, y = y, z = z;
+    public Vector3(float x, float y) : this(x, y, 0) { }
     public static Vector3 zero => new Vector3(0, 0, 0);
     public static Vector3 one => new Vector3(1, 1, 1);
     public static Vector3 up => new Vector3(0, 1, 0);
@@ -34,11 +31,11 @@ public struct Vector3
     public static Vector3 right => new Vector3(1, 0, 0);
     public static Vector3 forward => new Vector3(0, 0, 1);
     public float this[int i] { get => i == 0 ? x : i == 1 ? y : z; set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; } }
-    public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
-    public float sqrMagnitude => x * x + y * y + z * z;
+    public float magnitude => MathF.Sqrt(sqrMagnitude);
+    public float sqrMagnitude => Dot(this, this);
     public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
+    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
@@ -46,29 +43,27 @@ public struct Vector3
     public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
     public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-    public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-    public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
+    public static Vector3 operator -(Vector3 a, Vector3 b) => a + -b;
+    public static Vector3 operator -(Vector3 a) => a * -1;
     public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-    public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator *(float d, Vector3 a) => a * d;
     public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
     public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
     public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
     public override bool Equals(object o) => o is Vector3 v && x == v.x && y == v.y && z == v.z;
     public override int GetHashCode() => HashCode.Combine(x, y, z);
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
+    public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2})");
 }
 
-public struct Vector4
+public struct Vector4(float x, float y, float z, float w)
 {
-    public float x, y, z, w;
-    public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    public float x = x, y = y, z = z, w = w;
     public static Vector4 zero => new Vector4(0, 0, 0, 0);
 }
 
-public struct Quaternion
+public struct Quaternion(float x, float y, float z, float w)
 {
-    public float x, y, z, w;
-    public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    public float x = x, y = y, z = z, w = w;
     public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
     public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
@@ -96,35 +91,28 @@ public struct Quaternion
         AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
     public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
+    // Pitch and yaw from the forward axis (straight up or down: yaw from the right axis), then the roll that is left.
     public Vector3 eulerAngles
     {
         get
         {
-            float m12 = 2 * (y * z - w * x), m02 = 2 * (x * z + w * y), m22 = 1 - 2 * (x * x + y * y);
-            float m10 = 2 * (x * y + w * z), m11 = 1 - 2 * (x * x + z * z);
-            float ex, ey, ez;
-            if (MathF.Abs(m12) < 0.99999f)
-            {
-                ex = MathF.Asin(-m12); ey = MathF.Atan2(m02, m22); ez = MathF.Atan2(m10, m11);
-            }
-            else
-            {
-                float m00 = 1 - 2 * (y * y + z * z), m20 = 2 * (x * z - w * y);
-                ex = m12 < 0 ? MathF.PI / 2 : -MathF.PI / 2; ey = MathF.Atan2(-m20, m00); ez = 0;
-            }
-            return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
+            Vector3 f = this * Vector3.forward, r = this * Vector3.right;
+            if (MathF.Abs(f.y) >= 0.99999f) f = new Vector3(-r.z, MathF.Sign(f.y), r.x);
+            Vector3 e = Aim(f);
+            r = Inverse(Euler(e)) * r;
+            return new Vector3(Wrap(e.x), Wrap(e.y), Wrap(MathF.Atan2(r.y, r.x) * Mathf.Rad2Deg));
         }
     }
-    static float Wrap(float a) { a %= 360f; if (a < 0) a += 360f; return a >= 360f ? 0 : a; }
+    static float Wrap(float a) { if (a < 0) a += 360f; return a >= 360f ? 0 : a; }
+    static Vector3 Aim(Vector3 f) => new Vector3(-MathF.Asin(Mathf.Clamp(f.y, -1, 1)) * Mathf.Rad2Deg, MathF.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
 
     public static Quaternion LookRotation(Vector3 forward, Vector3 up)
     {
         Vector3 f = forward.normalized;
         if (f == Vector3.zero) return identity;
-        Quaternion q = Euler(-MathF.Asin(Mathf.Clamp(f.y, -1, 1)) * Mathf.Rad2Deg, MathF.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
+        Quaternion q = Euler(Aim(f));
         Vector3 u0 = q * Vector3.up, u = Vector3.ProjectOnPlane(up, f).normalized;
-        if (u == Vector3.zero) return q;
-        return AngleAxis(MathF.Atan2(Vector3.Dot(f, Vector3.Cross(u0, u)), Vector3.Dot(u0, u)) * Mathf.Rad2Deg, f) * q;
+        return u == Vector3.zero ? q : AngleAxis(MathF.Atan2(Vector3.Dot(f, Vector3.Cross(u0, u)), Vector3.Dot(u0, u)) * Mathf.Rad2Deg, f) * q;
     }
 
     public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
@@ -157,11 +145,9 @@ public static class Mathf
     public static int Max(int a, int b) => a > b ? a : b;
 }
 
-public struct Color
+public struct Color(float r, float g, float b, float a)
 {
-    public float r, g, b, a;
-    public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-    public Color(float r, float g, float b) : this(r, g, b, 1) { }
+    public float r = r, g = g, b = b, a = a;
     public static Color white => new Color(1, 1, 1, 1);
     public static Color red => new Color(1, 0, 0, 1);
     public static Color green => new Color(0, 1, 0, 1);
@@ -169,8 +155,7 @@ public struct Color
 
 public struct Bounds
 {
-    public Vector3 center { get; set; }
-    public Vector3 extents { get; set; }
+    public Vector3 center, extents;
     public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
     public Vector3 size { get => extents * 2; set => extents = value * 0.5f; }
     public Vector3 min => center - extents;
@@ -182,25 +167,23 @@ public struct Bounds
 
 public struct Ray
 {
-    Vector3 dir;
-    public Vector3 origin { get; set; }
-    public Vector3 direction { get => dir; set => dir = value.normalized; }
-    public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-    public Vector3 GetPoint(float d) => origin + dir * d;
+    public Vector3 origin { get; }
+    public Vector3 direction { get; }
+    public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+    public Vector3 GetPoint(float d) => origin + direction * d;
 }
 
 public static class Random
 {
-    static System.Random rng = new System.Random();
-    public static void InitState(int seed) { rng = new System.Random(seed); }
+    static System.Random rng = new();
+    public static void InitState(int seed) => rng = new System.Random(seed);
     public static int Range(int min, int max) => min >= max ? min : rng.Next(min, max);
     public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
 }
 
-public struct Keyframe
+public struct Keyframe(float time, float value)
 {
-    public float time, value;
-    public Keyframe(float time, float value) { this.time = time; this.value = value; }
+    public float time = time, value = value;
 }
 
 [Serializable]
@@ -213,7 +196,7 @@ public class AnimationCurve
     public float Evaluate(float t)
     {
         int i = Array.FindIndex(keys, k => k.time >= t);
-        if (i <= 0) return i == 0 ? keys[0].value : keys[keys.Length - 1].value;
+        if (i <= 0) return i == 0 ? keys[0].value : keys[^1].value;
         Keyframe a = keys[i - 1], b = keys[i];
         return a.value + (b.value - a.value) * (t - a.time) / (b.time - a.time);
     }

@@ -6,12 +6,12 @@ using System.Text.Json;
 namespace UnityEngine
 {
     public abstract class PropertyAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
+    public class SerializeField : Attribute { }
+    public class HideInInspector : Attribute { }
     public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
     public class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-    public class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
+    public class CreateAssetMenuAttribute : Attribute { public string menuName; }
 
     // Public fields, as Unity's (the saved classes have no properties).
     public static class JsonUtility
@@ -28,7 +28,7 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material material;
-        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+        public Rendering.ShadowCastingMode shadowCastingMode;
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
@@ -36,24 +36,24 @@ namespace UnityEngine
 
     public class Canvas : Behaviour { }
 
-    public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
+    public enum AvatarIKGoal { LeftFoot, RightFoot, RightHand }
 
     public class Animator : Behaviour
     {
         // Triggers set so far, oldest first (tests read it); bools, weights and IK rotations are not kept.
-        public List<string> Triggers = new List<string>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<AvatarIKGoal, Vector3> ikPos = new Dictionary<AvatarIKGoal, Vector3>();
+        public List<string> Triggers = new();
+        readonly Dictionary<string, float> floats = new();
+        readonly Dictionary<AvatarIKGoal, Vector3> ikPos = new();
 
         public void SetTrigger(string name) => Triggers.Add(name);
         public void SetBool(string name, bool value) { }
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0;
+        public float GetFloat(string name) => floats.GetValueOrDefault(name);
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => ikPos[goal] = goalPosition;
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
-        public Vector3 GetIKPosition(AvatarIKGoal goal) => ikPos.TryGetValue(goal, out Vector3 v) ? v : transform.position;
+        public Vector3 GetIKPosition(AvatarIKGoal goal) => ikPos.GetValueOrDefault(goal, transform.position);
         // Each frame's IK pass starts from the animated pose (here: the object's own position).
         internal void ResetIK() => ikPos.Clear();
     }
@@ -67,7 +67,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { On, ShadowsOnly }
 }
 
 namespace UnityEngine.Animations
@@ -80,7 +80,7 @@ namespace UnityEngine.Animations
 
     public class ParentConstraint : Behaviour
     {
-        readonly List<ConstraintSource> sources = new List<ConstraintSource>();
+        readonly List<ConstraintSource> sources = new();
         public bool constraintActive { get; set; }
         public int AddSource(ConstraintSource source) { sources.Add(source); return sources.Count - 1; }
         internal void Apply()
@@ -103,7 +103,7 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+        static readonly Dictionary<string, Action> scenes = new();
         static Scene active;
         public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
 

@@ -2,54 +2,38 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine;
 
 public class Object
 {
-    static int nextId;
-    readonly int id = ++nextId;
     internal bool destroyed, pendingDestroy;
 
     public virtual string name { get; set; } = "";
-    public int GetInstanceID() => id;
 
     static bool IsNull(Object o) => (object)o == null || o.destroyed;
     public static implicit operator bool(Object o) => !IsNull(o);
-    public static bool operator ==(Object a, Object b)
-    {
-        bool an = IsNull(a), bn = IsNull(b);
-        return an || bn ? an && bn : ReferenceEquals(a, b);
-    }
+    public static bool operator ==(Object a, Object b) => IsNull(a) || IsNull(b) ? IsNull(a) && IsNull(b) : ReferenceEquals(a, b);
     public static bool operator !=(Object a, Object b) => !(a == b);
     public override bool Equals(object o) => ReferenceEquals(this, o) || (o == null && destroyed);
-    public override int GetHashCode() => id;
-    public override string ToString() => destroyed ? "null" : name + " (" + GetType().FullName + ")";
+    public override int GetHashCode() => base.GetHashCode();
+    public override string ToString() => destroyed ? "null" : $"{name} ({GetType().FullName})";
 
-    public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, default, default);
-    public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, default, default);
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-        (T)Engine.Clone(original, null, true, position, rotation);
+    public static T Instantiate<T>(T original, Transform parent = null) where T : Object => (T)Engine.Clone(original, parent, null, default);
+    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, position, rotation);
 
     public static void Destroy(Object obj, float t = 0) => Engine.QueueDestroy(obj, t);
-    public static void DontDestroyOnLoad(Object target)
-    {
-        GameObject go = target as GameObject ?? ((Component)target).gameObject;
-        go.transform.root.gameObject.keepOnLoad = true;
-    }
+    public static void DontDestroyOnLoad(Object target) => Engine.Owner(target).transform.root.gameObject.keepOnLoad = true;
 
-    public static T FindObjectOfType<T>() where T : Object
-    {
-        foreach (T t in Engine.Find<T>()) return t;
-        return null;
-    }
-    public static T[] FindObjectsOfType<T>() where T : Object => new List<T>(Engine.Find<T>()).ToArray();
+    public static T FindObjectOfType<T>() where T : Object => Engine.Find<T>().FirstOrDefault();
+    public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find<T>().ToArray();
 }
 
 public sealed class GameObject : Object
 {
-    internal readonly List<Component> components = new List<Component>();
-    internal bool activeSelfField = true, keepOnLoad;
+    internal readonly List<Component> components = new();
+    internal bool keepOnLoad;
     Transform tr;
     public int layer;
     public string tag = "Untagged";
@@ -60,62 +44,36 @@ public sealed class GameObject : Object
         tr = rect ? new RectTransform() : new Transform();
         tr.gameObject = this;
         components.Add(tr);
-        Engine.Register(this, tr);
+        Engine.components.Add(tr);
     }
     public GameObject(string name) : this(name, false) { }
 
     public Transform transform => tr;
     internal void SwapTransform(Transform t) { tr = t; components[0] = t; }
-    public bool activeSelf => activeSelfField;
-    public bool activeInHierarchy => activeSelfField && (tr.parent == null || tr.parent.gameObject.activeInHierarchy);
+    public bool activeSelf { get; internal set; } = true;
+    public bool activeInHierarchy => activeSelf && (tr.parent == null || tr.parent.gameObject.activeInHierarchy);
     public void SetActive(bool value)
     {
-        if (activeSelfField == value) return;
-        activeSelfField = value;
+        if (activeSelf == value) return;
+        activeSelf = value;
         Engine.Refresh(this, true);
     }
 
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
     public Component AddComponent(Type type) => Engine.AddComponent(this, type);
 
-    public T GetComponent<T>()
+    public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+    public T[] GetComponents<T>() => components.OfType<T>().ToArray();
+    public T GetComponentInChildren<T>(bool includeInactive = false) => Tree(includeInactive).OfType<T>().FirstOrDefault();
+    public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(includeInactive).OfType<T>().ToArray();
+    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).Where(type.IsInstanceOfType).ToArray();
+    public T GetComponentInParent<T>() => tr.parent == null ? GetComponent<T>() : GetComponent<T>() ?? tr.parent.gameObject.GetComponentInParent<T>();
+
+    // The components of this object and its children, depth first.
+    IEnumerable<Component> Tree(bool includeInactive)
     {
-        foreach (Component c in components) if (c is T t) return t;
-        return default;
-    }
-    public T[] GetComponents<T>()
-    {
-        List<T> list = new List<T>();
-        foreach (Component c in components) if (c is T t) list.Add(t);
-        return list.ToArray();
-    }
-    public T GetComponentInChildren<T>(bool includeInactive = false)
-    {
-        T[] all = GetComponentsInChildren<T>(includeInactive);
-        return all.Length > 0 ? all[0] : default;
-    }
-    public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-    {
-        List<T> list = new List<T>();
-        Collect(list, includeInactive);
-        return list.ToArray();
-    }
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
-        Array.FindAll(GetComponentsInChildren<Component>(includeInactive), type.IsInstanceOfType);
-    void Collect<T>(List<T> list, bool includeInactive)
-    {
-        if (!includeInactive && !activeInHierarchy) return;
-        foreach (Component c in components) if (c is T t) list.Add(t);
-        foreach (Transform c in tr.children) c.gameObject.Collect(list, includeInactive);
-    }
-    public T GetComponentInParent<T>()
-    {
-        for (Transform t = tr; t != null; t = t.parent)
-        {
-            T found = t.gameObject.GetComponent<T>();
-            if (found != null) return found;
-        }
-        return default;
+        if (!includeInactive && !activeInHierarchy) return Enumerable.Empty<Component>();
+        return components.Concat(tr.children.SelectMany(t => t.gameObject.Tree(includeInactive)));
     }
 }
 
@@ -139,7 +97,7 @@ public class Behaviour : Component
     public bool enabled
     {
         get => m_Enabled;
-        set { if (m_Enabled == value) return; m_Enabled = value; Engine.UpdateEnabled(this); }
+        set { if (m_Enabled == value) return; m_Enabled = value; if (awoken) Engine.Activate(this); }
     }
     public bool isActiveAndEnabled => m_Enabled && gameObject.activeInHierarchy;
 }
@@ -177,8 +135,7 @@ public sealed class Coroutine : YieldInstruction
     internal float waitUntil;
 }
 
-public sealed class WaitForSeconds : YieldInstruction
+public sealed class WaitForSeconds(float seconds) : YieldInstruction
 {
-    internal float seconds;
-    public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    internal readonly float seconds = seconds;
 }

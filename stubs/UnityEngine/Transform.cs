@@ -6,13 +6,13 @@ namespace UnityEngine;
 public class Transform : Component
 {
     internal Transform parentField;
-    internal List<Transform> children = new List<Transform>();
-    public Vector3 localPosition = Vector3.zero;
+    internal List<Transform> children = new();
+    public Vector3 localPosition;
     public Quaternion localRotation = Quaternion.identity;
     public Vector3 localScale = Vector3.one;
 
     public Transform parent { get => parentField; set => SetParent(value, true); }
-    public Transform root { get { Transform t = this; while (t.parentField != null) t = t.parentField; return t; } }
+    public Transform root => parentField == null ? this : parentField.root;
     public int childCount => children.Count;
     public Transform GetChild(int index) => children[index];
 
@@ -30,12 +30,11 @@ public class Transform : Component
         {
             position = wp;
             rotation = wr;
-            Vector3 ps = p == null ? Vector3.one : p.lossyScale;
-            localScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
+            localScale = Div(ws, p == null ? Vector3.one : p.lossyScale);
         }
         if (wasActive != gameObject.activeInHierarchy) Engine.Refresh(gameObject, true);
     }
-    static float Div(float a, float b) => b == 0 ? 0 : a / b;
+    static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 
     public Vector3 position
     {
@@ -59,18 +58,15 @@ public class Transform : Component
         Vector3 v = localPosition + localRotation * Vector3.Scale(localScale, p);
         return parentField == null ? v : parentField.TransformPoint(v);
     }
-    public Vector3 InverseTransformPoint(Vector3 p)
-    {
-        Vector3 v = Quaternion.Inverse(localRotation) * ((parentField == null ? p : parentField.InverseTransformPoint(p)) - localPosition);
-        return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
-    }
+    public Vector3 InverseTransformPoint(Vector3 p) =>
+        Div(Quaternion.Inverse(localRotation) * ((parentField == null ? p : parentField.InverseTransformPoint(p)) - localPosition), localScale);
 
     public void LookAt(Vector3 worldPosition)
     {
         Vector3 d = worldPosition - position;
         if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, Vector3.up);
     }
-    public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
+    public void Rotate(float x, float y, float z) => localRotation *= Quaternion.Euler(x, y, z);
 
     // A direct child by name (the scripts use no paths).
     public Transform Find(string n) => children.Find(c => c.gameObject.name == n);

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (which can't be had here): UnityEvents, the event system and the UI components.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
@@ -8,21 +7,21 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    // Runtime listeners (readonly): like Unity's, Instantiate does not copy them.
+    // Runtime listeners: like Unity's, Instantiate does not copy them.
     [Serializable]
     public class UnityEvent
     {
-        readonly List<UnityAction> calls = new List<UnityAction>();
-        public void AddListener(UnityAction call) => calls.Add(call);
-        public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
+        UnityAction calls;
+        public void AddListener(UnityAction call) => calls += call;
+        public void Invoke() => calls?.Invoke();
     }
 
     [Serializable]
     public class UnityEvent<T0>
     {
-        readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }
+        UnityAction<T0> calls;
+        public void AddListener(UnityAction<T0> call) => calls += call;
+        public void Invoke(T0 arg0) => calls?.Invoke(arg0);
     }
 }
 
@@ -78,11 +77,8 @@ namespace UnityEngine.UI
     {
         [Serializable]
         public class ButtonClickedEvent : Events.UnityEvent { }
-        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick = new();
 
-        public void Click()
-        {
-            if (interactable && isActiveAndEnabled) onClick.Invoke();
-        }
+        public void Click() { if (interactable && isActiveAndEnabled) onClick.Invoke(); }
     }
 }

@@ -8,5 +8,5 @@ namespace AK.Wwise;
 public class Event
 {
     public string Name;
-    public void Post(GameObject gameObject) => Console.WriteLine("[Wwise] " + Name + " on " + gameObject.name);
+    public void Post(GameObject gameObject) => Console.WriteLine($"[Wwise] {Name} on {gameObject.name}");
 }
