@@ -42,10 +42,6 @@ public static partial class Forge
         });
         foreach (GameObject item in spawnables)
         {
-            if (item.GetComponent<Item>())
-            {
-                item.GetComponent<Item>().IntializeItem();
-            }
             item.transform.SetParent(Prefabs, true);
         }
         Engine.Build(() =>

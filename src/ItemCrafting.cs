@@ -173,10 +173,6 @@ public class ItemCrafting : NetworkBehaviour
 
     static ConnectionSlot FindSlot(GameObject item, int componentID, int slotID)
     {
-        foreach (ItemComponent component in item.GetComponentsInChildren<ItemComponent>())
-        {
-            if (component.ComponentID == componentID) return component.ConnectionSlots.Find(s => s.SlotID == slotID);
-        }
-        return null;
+        return item.GetComponent<Item>().GetItemComponent(componentID).ConnectionSlots.Find(s => s.SlotID == slotID);
     }
 }

@@ -99,15 +99,18 @@ public class ItemGeneration : NetworkBehaviour
     }
 
     /// <summary>
-    /// Every client builds the new item's codes and IDs, so it can be used at once.
+    /// Every client builds the new item's code and IDs (the connection codes build themselves when
+    /// read), so it can be used at once.
     /// </summary>
     [ClientRpc]
     void RpcInitializeItem(NetworkIdentity item, EnchantmentType enchantment)
     {
-        foreach (ItemComponent component in item.GetComponentsInChildren<ItemComponent>())
+        if (enchantment != EnchantmentType.None)
         {
-            if (enchantment != EnchantmentType.None) component.SetEnchantment(enchantment);
-            component.InitializeConnectionCode();
+            foreach (ItemComponent component in item.GetComponentsInChildren<ItemComponent>())
+            {
+                component.SetEnchantment(enchantment);
+            }
         }
         item.GetComponent<Item>().IntializeItem();
     }
