@@ -40,6 +40,7 @@ public static partial class Forge
             Object.DontDestroyOnLoad(Prefabs.gameObject);
             BuildItemPrefabs();
         });
+        spawnables.Add(SwordPrefab());
         foreach (GameObject item in spawnables)
         {
             item.transform.SetParent(Prefabs, true);

@@ -36,6 +36,25 @@ public static partial class Forge
         spawnables.Add(Movable("Item", typeof(Item), false));
     }
 
+    /// <summary>
+    /// The sword order's item: a DeerLeather Handle joined under an Iron Sword as the game joins
+    /// them. The parts wake first, so that their slots are known.
+    /// </summary>
+    static GameObject SwordPrefab()
+    {
+        GameObject sword = null, handle = null;
+        Engine.Build(() =>
+        {
+            sword = ComponentPrefab(ComponentType.Sword, RefinedMaterialType.Iron);
+            handle = ComponentPrefab(ComponentType.Handle, RefinedMaterialType.DeerLeather);
+        });
+        sword.GetComponentInChildren<ConnectionSlot>().Connect(handle.GetComponentsInChildren<ConnectionSlot>()
+            .First(s => s.connectionType == ConnectionSlot.ConnectionType.Up));
+        Object.Destroy(handle);
+        sword.name = "Sword";
+        return sword;
+    }
+
     static GameObject Movable(string name, Type script, bool mesh = true, Transform parent = null)
     {
         GameObject root = Obj(name, Vector3.zero, parent);
@@ -170,7 +189,7 @@ public static partial class Forge
 
     static LevelDifficulties BuildLevelAssets()
     {
-        SwordOrder = MakeOrder<Order>("Sword Order", "IronSword", 90, false);
+        SwordOrder = MakeOrder<Order>("Sword Order", "Sword", 90, false);
         HammerOrder = MakeOrder<Order>("Hammer Order", "IronHammer", 90, false);
         AxeOrder = MakeOrder<Order>("Axe Order", "IronAxe", 90, false);
         DaggerKeyOrder = MakeOrder<Order>("Dagger Key Order", "IronDagger", 120, true);

@@ -66,11 +66,15 @@ public class OrderManager : NetworkBehaviour
 
     /// <summary>
     /// Scores the item against every active order and completes the best match. Returns false,
-    /// leaving the item alone, when no order is active.
+    /// leaving the item alone, when no order is active or the level has ended.
     /// </summary>
     [Server]
     public bool HandInItem(Item item)
     {
+        if (GameManager.instance.ReturningToLobby)
+        {
+            return false;
+        }
         OrderData best = null;
         float bestScore = -1;
         foreach (OrderData data in activeOrders)

@@ -26,19 +26,6 @@ public class CraftingTests : LevelTest
         return Object.FindObjectOfType<OptionWheel>();
     }
 
-    // One component standing on the floor 30 degrees left (first), one held (second).
-    Item[] FloorAndHeld(string floor, string held)
-    {
-        Forge.Start();
-        ItemGeneration generation = Player.GetComponent<ItemGeneration>();
-        generation.SpawnItemComponent(floor, Forge.Slot(330, 1.9f) + Vector3.up);
-        generation.SpawnItemComponent(held, Vector3.up);
-        Run("wait 1");
-        Item[] items = Object.FindObjectsOfType<Item>().OrderBy(i => i.transform.position.y).ToArray();
-        Control.HoldGameObject(items[1].gameObject);
-        return items;
-    }
-
     [Fact]
     public void CraftingComponentPicksSliceByAngleAndHoldsIt()
     {
@@ -149,24 +136,26 @@ public class CraftingTests : LevelTest
     [Fact]
     public void AssemblyPreviewsConnectsAndFreesComponent()
     {
-        Item[] items = FloorAndHeld("IronHandle", "IronHammer");
+        // The held Handle joins under the Sword, inside the floor, and is pushed out onto it.
+        Item[] items = FloorAndHeld("IronSword", "DeerLeatherHandle");
         Run("look -500 1650", "wait 0.1");
         Item preview = Object.FindObjectsOfType<Item>().Single(i => i.PreviewItem);
-        Assert.Equal(0.9f, preview.transform.position.y, 2);
+        Assert.Equal(-0.3f, preview.transform.position.y, 2);
 
-        Run("press Interact", "release Interact", "wait 0.5");
+        Run("press Interact", "release Interact", "wait 1");
         Item item = Assert.Single(Object.FindObjectsOfType<Item>());
         Assert.True(item == items[0] && items[1] == null);
         ItemComponent[] parts = item.GetComponentsInChildren<ItemComponent>();
         Assert.Equal(new[] { 1, 2 }, parts.Select(c => c.ComponentID));
-        Assert.Equal("1-Handle.Iron.None[2]+2-Hammer.Iron.None[1]", item.ItemCode);
-        Assert.Equal(parts[0], item.BottomComponent);
+        Assert.Equal("1-Sword.Iron.None[1]+2-Handle.DeerLeather.None[2]", item.ItemCode);
+        Assert.Equal(parts[1], item.BottomComponent);
         Assert.Equal(0.9f, item.bounds.size.y, 2);
+        Assert.Equal(0.3f, item.transform.position.y, 2);
 
         Run("press Throw", "release Throw", "wait 0.2");
         Assert.Equal(parts[0].transform.parent.gameObject, Control.HoldObject);
-        Assert.Equal("1-Handle.Iron.None[]", Control.HoldObject.GetComponent<Item>().ItemCode);
-        Assert.Equal("1-Hammer.Iron.None[]", item.ItemCode);
+        Assert.Equal("1-Sword.Iron.None[]", Control.HoldObject.GetComponent<Item>().ItemCode);
+        Assert.Equal("1-Handle.DeerLeather.None[]", item.ItemCode);
     }
 
     [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -30,6 +32,19 @@ public abstract class LevelTest : IDisposable
         {
             Forge.Run(line);
         }
+    }
+
+    // One component standing on the floor 30 degrees left (first), one held (second).
+    protected Item[] FloorAndHeld(string floor, string held)
+    {
+        Forge.Start();
+        ItemGeneration generation = Player.GetComponent<ItemGeneration>();
+        generation.SpawnItemComponent(floor, Forge.Slot(330, 1.9f) + Vector3.up);
+        generation.SpawnItemComponent(held, Vector3.up);
+        Run("wait 1");
+        Item[] items = Object.FindObjectsOfType<Item>().OrderBy(i => i.transform.position.y).ToArray();
+        Player.GetComponent<PlayerControl>().HoldGameObject(items[1].gameObject);
+        return items;
     }
 
     public void Dispose()

@@ -71,13 +71,19 @@ public class OrderTests : LevelTest
         Run("wait 4.5");
         Assert.Empty(Game.orderManager.activeOrders);
         Run("wait 1");
-        Assert.Contains("[Order Text] IronSword 90s", Output);
+        Assert.Contains("[Order Text] Sword 90s", Output);
         // Sword fails at 95 s, Axe at 110 s, Hammer at 170 s.
-        Run("wait 164");
+        Run("wait 162");
         Assert.Equal(2, Game.failedOrders);
-        Run("wait 1");
+        TakeComponent(0);
+        Run("look 2000 0", "wait 1");
         Assert.Equal(3, Game.failedOrders);
         Assert.Contains("[Warning Text] You Lost!", Output);
+        // The level has ended: orders are still listed, but the hand-in is refused.
+        Run("press Interact");
+        Assert.NotEmpty(Game.orderManager.activeOrders);
+        Assert.Equal("IronHandle(Clone)", Player.GetComponent<PlayerControl>().HoldObject.name);
+        Assert.DoesNotContain("alike", Output);
     }
 
     [Fact]
@@ -104,22 +110,23 @@ public class OrderTests : LevelTest
     [Fact]
     public void OrdersShowExpireAndScoreHandIns()
     {
-        Forge.Start();
-        Run("wait 1");
+        FloorAndHeld("IronSword", "DeerLeatherHandle");
         HandIn();
-        TakeComponent(0);
-        HandIn();
-        Assert.Equal("IronHandle(Clone)", Player.GetComponent<PlayerControl>().HoldObject.name);
-        Run("key LeftShift G");
+        Assert.Equal("DeerLeatherHandle(Clone)", Player.GetComponent<PlayerControl>().HoldObject.name);
+        // Joined under the Sword on the floor, taken whole and handed in: the sword order (from
+        // second 5) is the best match, the test order stays.
+        Run("look -500 1650", "wait 0.1", "press Interact", "release Interact", "wait 0.5", "press Interact", "release Interact",
+            "look 500 -1650", "key LeftShift G", "wait 4");
         Assert.Contains("[Order Text] IronHandle 30s", Output);
         HandIn();
+        Assert.Contains("Items are 100% alike", Output);
         Assert.Contains("[Warning Text] 100%, <color=green>Order Completed</color>", Output);
         Assert.Equal(100, Game.points);
-        Assert.DoesNotContain(Object.FindObjectsOfType<Item>(), i => i.name == "IronHandle(Clone)");
+        Assert.Equal(Forge.TestOrder, Game.orderManager.activeOrders.Single().order);
+        Assert.Empty(Object.FindObjectsOfType<Item>());
 
-        Run("key LeftShift G", "wait 30.5");
+        Run("wait 30.5");
         Assert.Equal(1, Game.failedOrders);
-        Assert.Equal(2, Game.orderManager.activeOrders.Count);
         TakeComponent(1);
         HandIn();
         Assert.Contains("[Warning Text] 0%, <color=red>Failed Order</color>", Output);

@@ -134,6 +134,22 @@ public static class Physics
 
     static Bounds Offset(Bounds b, Vector3 d) => new Bounds(b.center + d, b.size);
 
+    // The shortest move along one axis that takes a out of b.
+    static Vector3 Separation(Bounds a, Bounds b)
+    {
+        Vector3 best = Vector3.zero;
+        float shortest = float.PositiveInfinity;
+        for (int i = 0; i < 6; i++)
+        {
+            float d = i % 2 == 0 ? b.max[i / 2] - a.min[i / 2] : b.min[i / 2] - a.max[i / 2];
+            if (Math.Abs(d) >= shortest) continue;
+            shortest = Math.Abs(d);
+            best = Vector3.zero;
+            best[i / 2] = d;
+        }
+        return best;
+    }
+
     // Moves box by delta one axis at a time (y, x, z), stopping at solid colliders it was not already inside.
     internal static Vector3 Sweep(Bounds box, Vector3 delta, List<Collider> others, out bool grounded, List<(Collider, int)> hits)
     {
@@ -178,6 +194,14 @@ public static class Physics
             if (own.Count == 0) { rb.transform.position += rb.velocity * dt; continue; }
             Bounds box = own[0].bounds;
             foreach (Collider c in own) box.Encapsulate(c.bounds);
+            // Out of the solid colliders without a rigidbody that it overlaps, the shortest way.
+            foreach (Collider c in solid)
+            {
+                if (c.attachedRigidbody != null || !Overlap(box, c.bounds, 1e-4f)) continue;
+                Vector3 push = Separation(box, c.bounds);
+                rb.transform.position += push;
+                box = Offset(box, push);
+            }
             List<(Collider, int)> hits = new();
             Vector3 v = rb.velocity;
             rb.transform.position += Sweep(box, v * dt, solid.FindAll(c => c.attachedRigidbody != rb), out bool grounded, hits);
