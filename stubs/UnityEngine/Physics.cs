@@ -186,6 +186,8 @@ public static class Physics
         before = touching;
         touching = new();
         List<Collider> solid = Solid(c => false);
+        // Solid colliders without a rigidbody do not move in the step.
+        List<Bounds> still = solid.FindAll(c => c.attachedRigidbody == null).ConvertAll(c => c.bounds);
         foreach (Rigidbody rb in Engine.Find<Rigidbody>())
         {
             if (rb.isKinematic) continue;
@@ -195,10 +197,10 @@ public static class Physics
             Bounds box = own[0].bounds;
             foreach (Collider c in own) box.Encapsulate(c.bounds);
             // Out of the solid colliders without a rigidbody that it overlaps, the shortest way.
-            foreach (Collider c in solid)
+            foreach (Bounds b in still)
             {
-                if (c.attachedRigidbody != null || !Overlap(box, c.bounds, 1e-4f)) continue;
-                Vector3 push = Separation(box, c.bounds);
+                if (!Overlap(box, b, 1e-4f)) continue;
+                Vector3 push = Separation(box, b);
                 rb.transform.position += push;
                 box = Offset(box, push);
             }
