@@ -13,7 +13,8 @@ public class CraftingStation : Workstation
 
     /// <summary>
     /// parameters[0] is the held object and is read without a length check. With no user yet, or
-    /// the same caller, a held object opens the wheel, and a throw then cancels crafting.
+    /// the same caller, a held object opens the wheel (in place of one already open), and a throw
+    /// then cancels crafting.
     /// </summary>
     public override GameObject Interact(GameObject caller, GameObject[] parameters)
     {
@@ -24,10 +25,12 @@ public class CraftingStation : Workstation
             {
                 Argument = parameters[0];
                 
+                if (OptionsWheel != null) Destroy(OptionsWheel);
                 OptionsWheel = UISpawner.instance.SpawnOptionsWheel(this, Argument, caller);
                 
-                // Subscribed once per successful interact. CompleteCrafting removes it, so every
-                // path out must go through there or handlers pile up.
+                // Subscribed once per user. CompleteCrafting removes it, so every path out must go
+                // through there.
+                caller.GetComponent<PlayerControl>().OnThrowStart -= StopCrafting;
                 caller.GetComponent<PlayerControl>().OnThrowStart += StopCrafting;
                 
                 return gameObject;
@@ -98,7 +101,7 @@ public class CraftingStation : Workstation
         }
 
         CmdEnchantItem(Argument.GetComponent<NetworkIdentity>(), enchantmentType);
-        
+        CompleteCrafting(null);
     }
 
 

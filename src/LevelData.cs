@@ -78,9 +78,8 @@ public class LevelData: ScriptableObject
             }
 
             // Runs when there are fewer normal orders than the remaining budget and picks repeats
-            // at random. An empty normalOrders list makes Random.Range(0, 0) return 0 and the
-            // index throws.
-            while (orderCntLeft > 0)
+            // at random. With no normal orders the rest of the budget stays unused.
+            while (orderCntLeft > 0 && orderSorted.Count > 0)
             {
                 AddOrder(orders, orderTime, orderSorted[Random.Range(0, orderSorted.Count)].order);
                 orderTime += (int)interval;

@@ -65,6 +65,7 @@ public class OptionWheel : MonoBehaviour
         float flippedRad = (2 * Mathf.PI) - (Mathf.Atan2(mousePos.y - centerScreenPoint.y, mousePos.x - centerScreenPoint.x) + Mathf.PI);
         flippedRad += -(Mathf.PI / 2) + (offset);
         if (flippedRad < 0) flippedRad += 2 * Mathf.PI;
+        if (flippedRad >= 2 * Mathf.PI) flippedRad -= 2 * Mathf.PI;
 
         int activeIndex = (int)(flippedRad / step);
 

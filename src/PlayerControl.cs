@@ -115,7 +115,7 @@ public class PlayerControl : NetworkBehaviour
 
             if (Input.GetKeyDown(KeyCode.O))
             {
-                if (isServer)
+                if (isServer && GameManager.instance.levelData.GetNormalOrders().Count > 0)
                 {
                     var order = GameManager.instance.levelData.GetNormalOrders()[UnityEngine.Random.Range(0, GameManager.instance.levelData.GetNormalOrders().Count)].order;
                     GetComponent<OrderManager>().SpawnOrder(order);
@@ -239,11 +239,17 @@ public class PlayerControl : NetworkBehaviour
 
     private void OnCycleRight(InputValue value)
     {
+        if (isLocalPlayer == false)
+            return;
+
         OnRightCycle?.Invoke();
     }
 
     private void OnCycleLeft(InputValue value)
     {
+        if (isLocalPlayer == false)
+            return;
+
         OnLeftCycle?.Invoke();
     }
 
@@ -468,6 +474,7 @@ public class PlayerControl : NetworkBehaviour
     {
         GameObject rDoll = Instantiate(GameNetworkManager.instance.spawnablePrefabs["Ragdoll"], transform.position, transform.rotation);
         NetworkServer.Spawn(rDoll);
+        ragDoll = rDoll;
         GetComponent<CharacterController>().enabled = false;
         RpcDie(deathText, rDoll.GetComponent<NetworkIdentity>(), velocity);
     }
@@ -486,15 +493,16 @@ public class PlayerControl : NetworkBehaviour
     public void Revive()
     {
         transform.position = GameManager.instance.SpawnLocations[GetComponent<RoomPlayer>().playerIndex].position;
+        deathTime = 0f;
         CmdRevive();
     }
 
     [Command]
     void CmdRevive()
     {
-        RpcRevive();
         if (ragDoll)
             NetworkServer.Destroy(ragDoll);
+        RpcRevive();
     }
 
     [ClientRpc]
@@ -516,6 +524,7 @@ public class PlayerControl : NetworkBehaviour
 
     public override void OnStopClient()
     {
+        SceneManager.sceneLoaded -= OnSceneChanged;
         base.OnStopClient();
     }
 }

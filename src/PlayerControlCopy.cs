@@ -112,11 +112,13 @@ public class PlayerControlCopy : NetworkBehaviour
 
     private void OnCycleRight(InputValue value)
     {
+        if (!isLocalPlayer) return;
         OnRightCycle?.Invoke();
     }
 
     private void OnCycleLeft(InputValue value)
     {
+        if (!isLocalPlayer) return;
         OnLeftCycle?.Invoke();
     }
 

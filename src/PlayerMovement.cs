@@ -74,6 +74,7 @@ public class PlayerMovement : NetworkBehaviour
     void Awake()
     {
         OriginalHeight = GetComponent<CharacterController>().center.y;
+        OriginalGravity = Gravity;
     }
 
     public Animator animator;
@@ -97,7 +98,7 @@ public class PlayerMovement : NetworkBehaviour
         {
             JumpAndGravity();
             GroundedCheck();
-            Gravity = -15;
+            Gravity = OriginalGravity;
         }
 
         if (move != Vector2.zero)
@@ -231,7 +232,7 @@ public class PlayerMovement : NetworkBehaviour
         }
 
         // apply gravity over time if under terminal (multiply by delta time twice to linearly speed up over time)
-        if (_verticalVelocity < _terminalVelocity)
+        if (_verticalVelocity > -_terminalVelocity)
         {
             _verticalVelocity += Gravity * Time.deltaTime;
         }
@@ -277,6 +278,7 @@ public class PlayerMovement : NetworkBehaviour
     public float DistanceToGround;
 
     private float OriginalHeight;
+    private float OriginalGravity;
 
     private void OnAnimatorIK(int layerIndex)
     {
@@ -291,7 +293,7 @@ public class PlayerMovement : NetworkBehaviour
         
         if (animator.GetFloat("Speed") <= 2)
         {
-            centerDiff = Mathf.Clamp(Mathf.Abs(left.y - right.y), centerDiff, 0.25f - 0.25f*(animator.GetFloat("Speed")/2));
+            centerDiff = Mathf.Clamp(Mathf.Abs(left.y - right.y), 0, 0.25f - 0.25f*(animator.GetFloat("Speed")/2));
             GetComponent<CharacterController>().center = Vector3.Lerp(GetComponent<CharacterController>().center, new Vector3(0, OriginalHeight + centerDiff, 0), 8 * Time.deltaTime);
         }
         else

@@ -108,6 +108,7 @@ public class CraftingTests : LevelTest
         Run("look 0 -300", "mouse up", "wait 0.5");
         ItemComponent component = Control.HoldObject.GetComponentInChildren<ItemComponent>();
         Assert.Equal(EnchantmentType.Fire, component.enchantmentType);
+        Assert.Null(Find<EnchantingStation>("Enchanting Station").CurrentUser);
 
         Run("look 0 300");
         OpenWheel();

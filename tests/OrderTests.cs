@@ -51,6 +51,12 @@ public class OrderTests : LevelTest
         Assert.Contains("ERROR: Key Order time is invalid", Output);
         Assert.Contains("[Sword Order (Order)] must be marked as key order", Output);
 
+        // With no normal orders, the budget that the specific orders leave stays unused.
+        level = ScriptableObject.CreateInstance<LevelData>();
+        level.targetNormalOrders = 2;
+        level.GetSpecificOrders().Add(new SpecificLevelOrder { order = Forge.AxeOrder, time = 10 });
+        Assert.Equal(10, Assert.Single(level.GenerateOrderList()).Time);
+
         // By priority every 60 / 4 s from normalStartTime, then a random fill that wraps back.
         level = ScriptableObject.CreateInstance<LevelData>();
         level.LevelTime = 60;

@@ -60,6 +60,7 @@ public class PlayerTests : LevelTest
         Assert.Equal(Vector3.zero, Player.transform.position);
         Assert.True(Player.GetComponentInChildren<SkinnedMeshRenderer>().enabled);
         Assert.False(HUD.instance.deathHUD.Panel.activeSelf);
+        Assert.False(Exists("Ragdoll(Clone)"));
     }
 
     [Fact]
