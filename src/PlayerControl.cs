@@ -214,13 +214,13 @@ public class PlayerControl : NetworkBehaviour
         if (ValidateControl() == false || deathTime > 0f)
             return;
 
-        //Step 1: Raycast with sphere
+        //Raycast with sphere
         RaycastHit hit;
         if (value.isPressed && Physics.SphereCast(Camera.main.ScreenPointToRay(Input.mousePosition), 0.05f, out hit, maxDistance: 3.0f, LayerMask.GetMask("Interactable")))
         {
             if (hit.collider.GetComponentInParent<IInteractable>() != null)
             {
-                //2.1 CLIENT INTERACTS ONLY WITH HOLDABLES AND CRAFTING STATIONS
+                //CLIENT INTERACTS ONLY WITH HOLDABLES AND CRAFTING STATIONS
                 //if check fails, server handles the other interactions
                 if (hit.collider.GetComponentInParent<IHoldable>() != null || hit.collider.GetComponentInParent<CraftingStation>() != null)
                 {
