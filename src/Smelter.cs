@@ -33,10 +33,6 @@ public class Smelter : RefiningStation
     public Material OreOneMeshMaterial;
     public Material OreTwoMeshMaterial;
 
-    /// <summary>
-    /// Empty hands (no parameters or a null first slot) spawn a material; a held item only gets a
-    /// warning.
-    /// </summary>
     public bool initiateCrafting;
 
     public bool setOreOne;
