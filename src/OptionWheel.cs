@@ -29,11 +29,11 @@ public class OptionWheel : MonoBehaviour
         {
             float piece = ((2 * Mathf.PI) / ws.Options.Length);
             float x = piece * i;
-            GameObject n = Instantiate(CirclePart, transform);
-            n.transform.Find("BG").GetComponent<Image>().fillAmount = 1 / (float)ws.Options.Length;
+            GameObject part = Instantiate(CirclePart, transform);
+            part.transform.Find("BG").GetComponent<Image>().fillAmount = 1 / (float)ws.Options.Length;
             // The ring slice is rotated back half a slice so the slice is centred on its option.
-            n.transform.localEulerAngles = new Vector3(0, 0, ((-x + piece / 2) * 180 / Mathf.PI));
-            CircleParts.Add(n);
+            part.transform.localEulerAngles = new Vector3(0, 0, ((-x + piece / 2) * 180 / Mathf.PI));
+            CircleParts.Add(part);
             OptionChoice choice = Instantiate(OptionPrefab, transform);
             choice.transform.localPosition = new Vector3(Mathf.Sin(x), Mathf.Cos(x)) * 100;
             choice.SetOption(ws.Options[i].image, ws.Options[i].Text, ws.Options[i].Color, ws.Options[i]);
@@ -51,10 +51,10 @@ public class OptionWheel : MonoBehaviour
     {
         // Turns the station canvas to face away from the user's head so it reads correctly to that
         // user.
-        Transform camTransform = workstation.transform.Find("Canvas").transform;
-        camTransform.LookAt(2 * camTransform.position - user.GetComponent<PlayerMovement>().Head.transform.position);
+        Transform canvasTransform = workstation.transform.Find("Canvas").transform;
+        canvasTransform.LookAt(2 * canvasTransform.position - user.GetComponent<PlayerMovement>().Head.transform.position);
 
-        Vector3 centerScreenPoint = Camera.main.WorldToScreenPoint(camTransform.position);
+        Vector3 centerScreenPoint = Camera.main.WorldToScreenPoint(canvasTransform.position);
         Vector2 mousePos = Input.mousePosition;
 
 
@@ -71,7 +71,7 @@ public class OptionWheel : MonoBehaviour
 
         // The dead zone grows with head distance, so moving closer needs a larger screen offset.
         // Inside it nothing is selected.
-        if (Vector2.Distance(centerScreenPoint, mousePos) * Vector3.Distance(user.GetComponent<PlayerMovement>().Head.transform.position, camTransform.position) < 70)
+        if (Vector2.Distance(centerScreenPoint, mousePos) * Vector3.Distance(user.GetComponent<PlayerMovement>().Head.transform.position, canvasTransform.position) < 70)
         {
             activeIndex = -1;
         }

@@ -53,9 +53,9 @@ public class UISpawner : MonoBehaviour
         // where the player aimed.
         ws.transform.Find("Canvas").transform.position = caller.GetComponent<PlayerControl>().hit.point;
 
-        RectTransform wheeltr = wheel.GetComponent<RectTransform>();
+        RectTransform wheelTransform = wheel.GetComponent<RectTransform>();
         // Shrinks screen-sized UI to world scale, so 100 units become 0.3.
-        wheeltr.localScale *= 0.003f;
+        wheelTransform.localScale *= 0.003f;
 
         Transform canvas = ws.transform.Find("Canvas").transform;
         // Aiming at the point reflected through the canvas turns its front toward the head rather
@@ -70,10 +70,10 @@ public class UISpawner : MonoBehaviour
     //Target Indicator functions
     public TargetIndicator AddTargetIndicator(GameObject target, Vector3 offset, Color color, Sprite sprite = null)
     {
-        var instance = Instantiate(WarningIndicatorPrefab, GetComponent<Canvas>().transform).GetComponent<TargetIndicator>();
-        instance.InitializeIndicator(target, Camera.main, GetComponent<Canvas>(), offset, color, sprite);
-        targetIndicators.Add(instance);
-        return instance;
+        var indicator = Instantiate(WarningIndicatorPrefab, GetComponent<Canvas>().transform).GetComponent<TargetIndicator>();
+        indicator.InitializeIndicator(target, Camera.main, GetComponent<Canvas>(), offset, color, sprite);
+        targetIndicators.Add(indicator);
+        return indicator;
     }
 
     public void RemoveTargetIndicator(TargetIndicator indicator)
