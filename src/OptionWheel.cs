@@ -32,7 +32,7 @@ public class OptionWheel : MonoBehaviour
             GameObject part = Instantiate(CirclePart, transform);
             part.transform.Find("BG").GetComponent<Image>().fillAmount = 1 / (float)ws.Options.Length;
             // The ring slice is rotated back half a slice so the slice is centred on its option.
-            part.transform.localEulerAngles = new Vector3(0, 0, ((-x + piece / 2) * 180 / Mathf.PI));
+            part.transform.localEulerAngles = new Vector3(0, 0, (-x + piece / 2) * Mathf.Rad2Deg);
             CircleParts.Add(part);
             OptionChoice choice = Instantiate(OptionPrefab, transform);
             choice.transform.localPosition = new Vector3(Mathf.Sin(x), Mathf.Cos(x)) * 100;
@@ -86,7 +86,7 @@ public class OptionWheel : MonoBehaviour
             if (i == activeIndex)
             {
                 SelectedOption = Options[i];
-                Options[i].BG.color = new Color(1, 1, 1, 1);
+                Options[i].BG.color = Color.white;
                 Options[i].transform.localScale = Vector3.Lerp(Options[i].transform.localScale, new Vector3(1.25f, 1.25f, 1.25f), 0.1f);
 
                 CircleParts[i].transform.Find("BG").GetComponent<Image>().color = new Color(0, 0, 0, 0.8f);
@@ -96,10 +96,10 @@ public class OptionWheel : MonoBehaviour
             else
             {
                 Options[i].BG.color = new Color(1, 1, 1, 0.3f);
-                Options[i].transform.localScale = Vector3.Lerp(Options[i].transform.localScale, new Vector3(1, 1, 1), 0.1f);
+                Options[i].transform.localScale = Vector3.Lerp(Options[i].transform.localScale, Vector3.one, 0.1f);
 
                 CircleParts[i].transform.Find("BG").GetComponent<Image>().color = new Color(0, 0, 0, 0.6f);
-                CircleParts[i].transform.Find("BG").localScale = Vector3.Lerp(CircleParts[i].transform.Find("BG").localScale, new Vector3(1f, 1f, 1f), 0.1f);
+                CircleParts[i].transform.Find("BG").localScale = Vector3.Lerp(CircleParts[i].transform.Find("BG").localScale, Vector3.one, 0.1f);
 
             }
         }

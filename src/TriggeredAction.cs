@@ -7,7 +7,7 @@ public class TriggeredAction
 {
     public Sprite image;
     public string Text;
-    public Color Color = new Color(1, 1, 1, 1);
+    public Color Color = Color.white;
     
     /// <summary>
     /// Invoked with the wheel as the selected object when this option is chosen.
