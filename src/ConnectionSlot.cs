@@ -117,7 +117,6 @@ public class ConnectionSlot : MonoBehaviour
         ItemComponent bottomComponenet = item.GetBottomComponent();
         if (bottomComponenet != null)
         {
-            Vector3 bottomComponenetPos = bottomComponenet.transform.localPosition;
             List<Transform> childrenTransforms = new List<Transform>();
             while (item.transform.childCount > 0)
             {

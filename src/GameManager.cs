@@ -102,7 +102,6 @@ public class GameManager : NetworkBehaviour
                 {
                     allLoaded = false;
                 }
-                ;
             }
             GameStarted = allLoaded;
         }
@@ -113,7 +112,7 @@ public class GameManager : NetworkBehaviour
         }
         if (GameStarted && !GameCompleted)
         {
-            timeLeft = timeLeft > 0 ? timeLeft -= Time.deltaTime : 0;
+            timeLeft = timeLeft > 0 ? timeLeft - Time.deltaTime : 0;
             timePassed += Time.deltaTime;
             // Orders are keyed by whole seconds elapsed, so 5.3s spawns batch 5. Removing the key
             // makes each batch spawn once.

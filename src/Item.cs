@@ -126,30 +126,29 @@ public class Item : CraftingItem
 
     public Vector4 FindMaxExtents(Vector4 maxes, Vector3 point)
     {
-        Vector4 temp = new Vector4(maxes.x, maxes.y, maxes.z, maxes.w);
-        Vector3 pointRelative = point;
+        Vector4 extents = maxes;
 
-        if (pointRelative.x < maxes.x)
+        if (point.x < maxes.x)
         {
-            temp.x = pointRelative.x;
+            extents.x = point.x;
         }
 
-        if (pointRelative.x > maxes.y)
+        if (point.x > maxes.y)
         {
-            temp.y = pointRelative.x;
+            extents.y = point.x;
         }
 
-        if (pointRelative.y < maxes.z)
+        if (point.y < maxes.z)
         {
-            temp.z = pointRelative.y;
+            extents.z = point.y;
         }
 
-        if (pointRelative.y > maxes.w)
+        if (point.y > maxes.w)
         {
-            temp.w = pointRelative.y;
+            extents.w = point.y;
         }
 
-        return temp;
+        return extents;
     }
 
     private void OnCollisionEnter(Collision col)

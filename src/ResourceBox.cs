@@ -92,7 +92,7 @@ public class ResourceBox : Workstation
 
         if (oreResource)
         {
-            itemGeneration.SpawnOre((Material.ToString()));
+            itemGeneration.SpawnOre(Material.ToString());
         }
         else
         {

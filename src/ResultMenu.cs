@@ -67,7 +67,7 @@ public class ResultMenu : MonoBehaviour
         for(int i = 0; i < 3; i++) {
             GameObject star = Instantiate(StarPrefab, StarContainer);
             if(stars > i) {
-                star.GetComponent<ResultStar>().Invoke("PlayAnimation", 0.2f + (((float)i) * 0.3f));
+                star.GetComponent<ResultStar>().Invoke("PlayAnimation", 0.2f + i * 0.3f);
             }
             else {
                 star.GetComponent<ResultStar>().SetFillImage(false);
