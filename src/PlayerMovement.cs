@@ -262,9 +262,9 @@ public class PlayerMovement : NetworkBehaviour
     }
 
     [Command]
-    private void CmdSyncHead(Quaternion localRotation)
+    private void CmdSyncHead(Quaternion rotationToSync)
     {
-        RpcSyncHead(localRotation);
+        RpcSyncHead(rotationToSync);
     }
     float centerDiff;
 
